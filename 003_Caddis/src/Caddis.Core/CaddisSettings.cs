@@ -1,0 +1,336 @@
+using Microsoft.FSharp.Core;
+
+namespace Caddis {
+  /// <summary>The settings Caddis persists: a serialisable record.</summary>
+  [System.Serializable()]
+  [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.RecordType)]
+  public sealed class CaddisSettings : System.IEquatable<CaddisSettings>, System.Collections.IStructuralEquatable, System.IComparable<CaddisSettings>, System.IComparable, System.Collections.IStructuralComparable {
+    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+    internal int portNumber;
+    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+    internal bool listenOnLanEnabled;
+    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+    internal bool autoStartEnabled;
+    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+    internal global::Caddis.ThreadMode threadModeSetting;
+    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+    internal bool echoOutputEnabled;
+    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+    internal bool cancelWaitingCommandsEnabled;
+    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+    internal int maxOutputCharCount;
+    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+    internal string[] extraFsiArgumentList;
+    [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]
+    public int port {
+      [System.Diagnostics.DebuggerNonUserCode]
+      get { return this.portNumber; }
+    }
+    [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 1)]
+    public bool listenOnLan {
+      [System.Diagnostics.DebuggerNonUserCode]
+      get { return this.listenOnLanEnabled; }
+    }
+    [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 2)]
+    public bool autoStart {
+      [System.Diagnostics.DebuggerNonUserCode]
+      get { return this.autoStartEnabled; }
+    }
+    [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 3)]
+    public global::Caddis.ThreadMode threadMode {
+      [System.Diagnostics.DebuggerNonUserCode]
+      get { return this.threadModeSetting; }
+    }
+    [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 4)]
+    public bool echoOutput {
+      [System.Diagnostics.DebuggerNonUserCode]
+      get { return this.echoOutputEnabled; }
+    }
+    [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 5)]
+    public bool cancelWaitingCommands {
+      [System.Diagnostics.DebuggerNonUserCode]
+      get { return this.cancelWaitingCommandsEnabled; }
+    }
+    [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 6)]
+    public int maxOutputChars {
+      [System.Diagnostics.DebuggerNonUserCode]
+      get { return this.maxOutputCharCount; }
+    }
+    [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Field, 7)]
+    public string[] extraFsiArgs {
+      [System.Diagnostics.DebuggerNonUserCode]
+      get { return this.extraFsiArgumentList; }
+    }
+    [System.Diagnostics.CodeAnalysis.DynamicDependency(System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.PublicFields | System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.NonPublicFields | System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.PublicProperties | System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(global::Caddis.CaddisSettings))]
+    public CaddisSettings(int port, bool listenOnLan, bool autoStart, global::Caddis.ThreadMode threadMode, bool echoOutput, bool cancelWaitingCommands, int maxOutputChars, string[] extraFsiArgs) {
+      this.portNumber = port;
+      this.listenOnLanEnabled = listenOnLan;
+      this.autoStartEnabled = autoStart;
+      this.threadModeSetting = threadMode;
+      this.echoOutputEnabled = echoOutput;
+      this.cancelWaitingCommandsEnabled = cancelWaitingCommands;
+      this.maxOutputCharCount = maxOutputChars;
+      this.extraFsiArgumentList = extraFsiArgs;
+    }
+
+    public override string ToString() => ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<global::Caddis.CaddisSettings, string>>(new PrintfFormat<FSharpFunc<global::Caddis.CaddisSettings, string>, Microsoft.FSharp.Core.Unit, string, string, global::Caddis.CaddisSettings>("%+A")).Invoke(this);
+    public int CompareTo(global::Caddis.CaddisSettings obj) {
+      if ((object)this == null) {
+        return ((object)obj == null)?0:(-1);
+      }
+      else {
+        if ((object)obj != null) {
+          System.Collections.IComparer c = LanguagePrimitives.GenericComparer;
+          {
+            int i1 = ((System.IComparable)this.portNumber).CompareTo(obj.portNumber);
+            if (i1 != 0) {
+              return i1;
+            }
+          }
+          c = LanguagePrimitives.GenericComparer;
+          {
+            int i2 = ((System.IComparable)this.listenOnLanEnabled).CompareTo(obj.listenOnLanEnabled);
+            if (i2 != 0) {
+              return i2;
+            }
+          }
+          c = LanguagePrimitives.GenericComparer;
+          {
+            int i3 = ((System.IComparable)this.autoStartEnabled).CompareTo(obj.autoStartEnabled);
+            if (i3 != 0) {
+              return i3;
+            }
+          }
+          c = LanguagePrimitives.GenericComparer;
+          {
+            int i4 = this.threadModeSetting.CompareTo(obj.threadModeSetting, c);
+            if (i4 != 0) {
+              return i4;
+            }
+          }
+          c = LanguagePrimitives.GenericComparer;
+          {
+            int i5 = ((System.IComparable)this.echoOutputEnabled).CompareTo(obj.echoOutputEnabled);
+            if (i5 != 0) {
+              return i5;
+            }
+          }
+          c = LanguagePrimitives.GenericComparer;
+          {
+            int i6 = ((System.IComparable)this.cancelWaitingCommandsEnabled).CompareTo(obj.cancelWaitingCommandsEnabled);
+            if (i6 != 0) {
+              return i6;
+            }
+          }
+          c = LanguagePrimitives.GenericComparer;
+          {
+            int i7 = ((System.IComparable)this.maxOutputCharCount).CompareTo(obj.maxOutputCharCount);
+            if (i7 != 0) {
+              return i7;
+            }
+          }
+          return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<string[]>(LanguagePrimitives.GenericComparer, this.extraFsiArgumentList, obj.extraFsiArgumentList);
+        }
+        return 1;
+      }
+    }
+
+    public int CompareTo(object obj) {
+      return this.CompareTo((global::Caddis.CaddisSettings)obj);
+    }
+
+    public int CompareTo(object obj, System.Collections.IComparer comp) {
+      global::Caddis.CaddisSettings y = (global::Caddis.CaddisSettings)obj;
+      if ((object)this == null) {
+        return ((object)((global::Caddis.CaddisSettings)obj) == null)?0:(-1);
+      }
+      else {
+        if ((object)((global::Caddis.CaddisSettings)obj) != null) {
+          {
+            int i1 = ((System.IComparable)this.portNumber).CompareTo(y.portNumber);
+            if (i1 != 0) {
+              return i1;
+            }
+          }
+          {
+            int i2 = ((System.IComparable)this.listenOnLanEnabled).CompareTo(y.listenOnLanEnabled);
+            if (i2 != 0) {
+              return i2;
+            }
+          }
+          {
+            int i3 = ((System.IComparable)this.autoStartEnabled).CompareTo(y.autoStartEnabled);
+            if (i3 != 0) {
+              return i3;
+            }
+          }
+          {
+            int i4 = this.threadModeSetting.CompareTo(y.threadModeSetting, comp);
+            if (i4 != 0) {
+              return i4;
+            }
+          }
+          {
+            int i5 = ((System.IComparable)this.echoOutputEnabled).CompareTo(y.echoOutputEnabled);
+            if (i5 != 0) {
+              return i5;
+            }
+          }
+          {
+            int i6 = ((System.IComparable)this.cancelWaitingCommandsEnabled).CompareTo(y.cancelWaitingCommandsEnabled);
+            if (i6 != 0) {
+              return i6;
+            }
+          }
+          {
+            int i7 = ((System.IComparable)this.maxOutputCharCount).CompareTo(y.maxOutputCharCount);
+            if (i7 != 0) {
+              return i7;
+            }
+          }
+          return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<string[]>(comp, this.extraFsiArgumentList, y.extraFsiArgumentList);
+        }
+        return 1;
+      }
+    }
+    public int GetHashCode(System.Collections.IEqualityComparer comp) {
+      if ((object)this != null) {
+        int tmp = 0;
+        tmp = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<string[]>(comp, this.extraFsiArgumentList) + ((tmp << 6) + (tmp >> 2)));
+        tmp = -1640531527 + (this.maxOutputCharCount + ((tmp << 6) + (tmp >> 2)));
+        tmp = -1640531527 + ((this.cancelWaitingCommandsEnabled ? 1 : 0) + ((tmp << 6) + (tmp >> 2)));
+        tmp = -1640531527 + ((this.echoOutputEnabled ? 1 : 0) + ((tmp << 6) + (tmp >> 2)));
+        tmp = -1640531527 + (this.threadModeSetting.GetHashCode(comp) + ((tmp << 6) + (tmp >> 2)));
+        tmp = -1640531527 + ((this.autoStartEnabled ? 1 : 0) + ((tmp << 6) + (tmp >> 2)));
+        tmp = -1640531527 + ((this.listenOnLanEnabled ? 1 : 0) + ((tmp << 6) + (tmp >> 2)));
+        tmp = -1640531527 + (this.portNumber + ((tmp << 6) + (tmp >> 2)));
+        return tmp;
+      }
+      return 0;
+    }
+    public sealed override int GetHashCode() {
+      return this.GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+    }
+
+    public bool Equals(global::Caddis.CaddisSettings obj, System.Collections.IEqualityComparer comp) {
+      if ((object)this == null) {
+        return (object)obj == null;
+      }
+      else {
+        if ((object)obj != null) {
+          if (this.portNumber == obj.portNumber) {
+            global::Caddis.CaddisSettings y = this;
+            if (y.listenOnLanEnabled == obj.listenOnLanEnabled) {
+              global::Caddis.CaddisSettings y1 = y;
+              if (y1.autoStartEnabled == obj.autoStartEnabled) {
+                global::Caddis.CaddisSettings y2 = y1;
+                if (y2.threadModeSetting.Equals(obj.threadModeSetting, comp)) {
+                  global::Caddis.CaddisSettings y3 = y2;
+                  if (y3.echoOutputEnabled == obj.echoOutputEnabled) {
+                    global::Caddis.CaddisSettings y4 = y3;
+                    if (y4.cancelWaitingCommandsEnabled == obj.cancelWaitingCommandsEnabled) {
+                      global::Caddis.CaddisSettings y5 = y4;
+                      if (y5.maxOutputCharCount == obj.maxOutputCharCount) {
+                        return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<string[]>(comp, this.extraFsiArgumentList, obj.extraFsiArgumentList);
+                      }
+                      else {
+                        return false;
+                      }
+                    }
+                    else {
+                      return false;
+                    }
+                  }
+                  else {
+                    return false;
+                  }
+                }
+                else {
+                  return false;
+                }
+              }
+              else {
+                return false;
+              }
+            }
+            else {
+              return false;
+            }
+          }
+          else {
+            return false;
+          }
+        }
+        return false;
+      }
+    }
+    public bool Equals(object obj, System.Collections.IEqualityComparer comp) {
+      global::Caddis.CaddisSettings a = this;
+      global::Caddis.CaddisSettings b = obj as global::Caddis.CaddisSettings;
+      if (b != null) {
+        return a.Equals(b, comp);
+      }
+      return false;
+    }
+    public bool Equals(global::Caddis.CaddisSettings obj) {
+      if ((object)this == null) {
+        return (object)obj == null;
+      }
+      else {
+        if ((object)obj != null) {
+          if (this.portNumber == obj.portNumber) {
+            global::Caddis.CaddisSettings y = this;
+            if (y.listenOnLanEnabled == obj.listenOnLanEnabled) {
+              global::Caddis.CaddisSettings y1 = y;
+              if (y1.autoStartEnabled == obj.autoStartEnabled) {
+                global::Caddis.CaddisSettings y2 = y1;
+                if (y2.threadModeSetting.Equals(obj.threadModeSetting)) {
+                  global::Caddis.CaddisSettings y3 = y2;
+                  if (y3.echoOutputEnabled == obj.echoOutputEnabled) {
+                    global::Caddis.CaddisSettings y4 = y3;
+                    if (y4.cancelWaitingCommandsEnabled == obj.cancelWaitingCommandsEnabled) {
+                      global::Caddis.CaddisSettings y5 = y4;
+                      if (y5.maxOutputCharCount == obj.maxOutputCharCount) {
+                        return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<string[]>(this.extraFsiArgumentList, obj.extraFsiArgumentList);
+                      }
+                      else {
+                        return false;
+                      }
+                    }
+                    else {
+                      return false;
+                    }
+                  }
+                  else {
+                    return false;
+                  }
+                }
+                else {
+                  return false;
+                }
+              }
+              else {
+                return false;
+              }
+            }
+            else {
+              return false;
+            }
+          }
+          else {
+            return false;
+          }
+        }
+        return false;
+      }
+    }
+    public sealed override bool Equals(object obj) {
+      global::Caddis.CaddisSettings a = this;
+      global::Caddis.CaddisSettings b = obj as global::Caddis.CaddisSettings;
+      if (b != null) {
+        return a.Equals(b);
+      }
+      return false;
+    }
+  }
+}

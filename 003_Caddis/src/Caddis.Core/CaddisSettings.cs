@@ -333,4 +333,45 @@ namespace Caddis {
       return false;
     }
   }
+
+  [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Module)]
+  public static class CaddisSettingsModule {
+    /// <summary>The settings of a new installation.</summary>
+    public static global::Caddis.CaddisSettings defaults =>
+      new global::Caddis.CaddisSettings(8765, false, false, global::Caddis.ThreadMode.UiThread, true, true, 200000, System.Array.Empty<string>());
+
+    /// <summary>The settings in a settings file; a missing key keeps its value in <paramref name="d"/>.</summary>
+    public static global::Caddis.CaddisSettings ofJson(global::Caddis.CaddisSettings d, System.Text.Json.Nodes.JsonNode j) {
+      FSharpOption<int> port = Json.TryGetInt("port", j);
+      FSharpOption<bool> lan = Json.tryBool("listenOnLan", j);
+      FSharpOption<bool> autoStart = Json.tryBool("autoStart", j);
+      FSharpOption<string> mode = Json.tryString("threadMode", j);
+      FSharpOption<global::Caddis.ThreadMode> threadMode = mode == null ? null : ThreadModeModule.tryParse(mode.Value);
+      FSharpOption<bool> echo = Json.tryBool("echoOutput", j);
+      FSharpOption<bool> cancelWaiting = Json.tryBool("cancelWaitingCommands", j);
+      FSharpOption<int> maxChars = Json.TryGetInt("maxOutputChars", j);
+      FSharpOption<string[]> extra = global::Caddis.Http.Args.stringArray("extraFsiArgs", j);
+      return new global::Caddis.CaddisSettings(
+        port == null ? d.port : port.Value,
+        lan == null ? d.listenOnLan : lan.Value,
+        autoStart == null ? d.autoStart : autoStart.Value,
+        threadMode == null ? d.threadMode : threadMode.Value,
+        echo == null ? d.echoOutput : echo.Value,
+        cancelWaiting == null ? d.cancelWaitingCommands : cancelWaiting.Value,
+        maxChars == null ? d.maxOutputChars : maxChars.Value,
+        extra == null ? d.extraFsiArgs : extra.Value);
+    }
+
+    public static System.Text.Json.Nodes.JsonNode toJson(global::Caddis.CaddisSettings s) =>
+      Json.ObjectFromProperties(Microsoft.FSharp.Collections.ListModule.OfArray(new[] {
+        new System.Tuple<string, System.Text.Json.Nodes.JsonNode>("port", System.Text.Json.Nodes.JsonValue.Create(s.port)),
+        new System.Tuple<string, System.Text.Json.Nodes.JsonNode>("listenOnLan", System.Text.Json.Nodes.JsonValue.Create(s.listenOnLan)),
+        new System.Tuple<string, System.Text.Json.Nodes.JsonNode>("autoStart", System.Text.Json.Nodes.JsonValue.Create(s.autoStart)),
+        new System.Tuple<string, System.Text.Json.Nodes.JsonNode>("threadMode", Json.ofString(ThreadModeModule.toString(s.threadMode))),
+        new System.Tuple<string, System.Text.Json.Nodes.JsonNode>("echoOutput", System.Text.Json.Nodes.JsonValue.Create(s.echoOutput)),
+        new System.Tuple<string, System.Text.Json.Nodes.JsonNode>("cancelWaitingCommands", System.Text.Json.Nodes.JsonValue.Create(s.cancelWaitingCommands)),
+        new System.Tuple<string, System.Text.Json.Nodes.JsonNode>("maxOutputChars", System.Text.Json.Nodes.JsonValue.Create(s.maxOutputChars)),
+        new System.Tuple<string, System.Text.Json.Nodes.JsonNode>("extraFsiArgs", Json.ofStrings(s.extraFsiArgs))
+      }));
+  }
 }

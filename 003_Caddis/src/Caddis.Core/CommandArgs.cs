@@ -85,6 +85,15 @@ namespace Caddis
             store.Save(settings);
         }
 
+        /// <summary>Saves the thread mode and starts a new F# session in it.</summary>
+        public Task SetMode(ThreadMode mode)
+        {
+            Task reset = fsi.SetMode(mode);
+            UpdateSettings(FSharpFunc<CaddisSettings, CaddisSettings>.FromConverter(x =>
+                new CaddisSettings(x.port, x.listenOnLan, x.autoStart, mode, x.echoOutput, x.cancelWaitingCommands, x.maxOutputChars, x.extraFsiArgs)));
+            return reset;
+        }
+
         /// <summary>
         /// Evaluates 'code', or the script file at 'path' (its content when no 'code' is given),
         /// with an optional timeout, and returns the started run.
@@ -104,8 +113,8 @@ namespace Caddis
         /// </summary>
         public Run StartCommands(CommandArgs args)
         {
-            if (host.Info.scripting.commandPrefix == null)
-                throw new Exception($"{host.Info.displayName} has no commands to run, use /eval instead.");
+            if (host.Info.mcpTexts.commandTexts == null)
+                throw new Exception($"{host.Info.appNameValue} has no commands to run, use /eval instead.");
             string[] trimmed = args.commands
                 .Select(c => c.TrimStart().TrimStart('!').TrimStart())
                 .ToArray();

@@ -269,22 +269,6 @@ internal static partial class ScriptHostHelpers
     }
   }
 
-  [global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Auto, CharSet = global::System.Runtime.InteropServices.CharSet.Auto)]
-  [global::System.Runtime.CompilerServices.SpecialName]
-  [CompilationMapping(SourceConstructFlags.Closure)]
-  internal partial struct EvaluateRequestStateMachine : global::System.Runtime.CompilerServices.IAsyncStateMachine, global::Microsoft.FSharp.Core.CompilerServices.IResumableStateMachine<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Caddis.Run>>
-  {
-    public TaskStateMachineData<global::Caddis.Run> Data;
-
-    public int ResumptionPoint;
-
-    public global::Caddis.FsiHost @this;
-    public global::Caddis.EvalRequest req;
-    public global::System.Runtime.CompilerServices.TaskAwaiter awaiter;
-    int IResumableStateMachine<TaskStateMachineData<global::Caddis.Run>>.ResumptionPoint => ResumptionPoint;
-    TaskStateMachineData<global::Caddis.Run> IResumableStateMachine<TaskStateMachineData<global::Caddis.Run>>.Data { get => Data; set => Data = value; }
-  }
-
   [global::System.Serializable]
   internal sealed class EvaluateOnThreadClosure : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Core.Unit>
   {
@@ -440,33 +424,9 @@ internal static partial class ScriptHostHelpers
       }
       else
       {
-        return global::Caddis.RunOutcomeModule.ofStatus(global::Caddis.RunStatus.Succeeded);
+        return global::Caddis.RunOutcomeModule.ofStatus(global::Caddis.RunStatus.Ok);
       }
     }
-  }
-
-  [global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Auto, CharSet = global::System.Runtime.InteropServices.CharSet.Auto)]
-  [global::System.Runtime.CompilerServices.SpecialName]
-  [CompilationMapping(SourceConstructFlags.Closure)]
-  internal partial struct ParseAndCheckStateMachine : global::System.Runtime.CompilerServices.IAsyncStateMachine, global::Microsoft.FSharp.Core.CompilerServices.IResumableStateMachine<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Caddis.Diagnostic[]>>
-  {
-    public TaskStateMachineData<global::Caddis.Diagnostic[]> Data;
-
-    public int ResumptionPoint;
-
-    public global::Caddis.FsiHost @this;
-
-    public string code;
-
-    public string scriptPath;
-
-    public global::System.Runtime.CompilerServices.TaskAwaiter<global::Caddis.Diagnostic[]> awaiter;
-
-    public global::System.Runtime.CompilerServices.TaskAwaiter<global::Caddis.Diagnostic[]> awaiter0;
-
-    public global::System.Runtime.CompilerServices.TaskAwaiter awaiter1;
-    int IResumableStateMachine<TaskStateMachineData<global::Caddis.Diagnostic[]>>.ResumptionPoint => ResumptionPoint;
-    TaskStateMachineData<global::Caddis.Diagnostic[]> IResumableStateMachine<TaskStateMachineData<global::Caddis.Diagnostic[]>>.Data { get => Data; set => Data = value; }
   }
 
   [global::System.Serializable]
@@ -518,6 +478,59 @@ internal static partial class ScriptHostHelpers
     {
       return Session.ParseAndCheckInteraction(code);
     }
+  }
+
+  [global::System.Serializable]
+  internal sealed partial class EvaluationFunc : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Caddis.RunOutcome>
+  {
+    [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+    public global::Caddis.FsiHost @this;
+
+    public global::FSharp.Compiler.Interactive.Shell.FsiEvaluationSession Session;
+
+    public global::Caddis.Run run;
+  }
+
+#if CADDIS_TASK_STATE_MACHINES
+  // Compiler leftovers of the F# task builder: FsiHost's async members are plain async code now.
+  [global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Auto, CharSet = global::System.Runtime.InteropServices.CharSet.Auto)]
+  [global::System.Runtime.CompilerServices.SpecialName]
+  [CompilationMapping(SourceConstructFlags.Closure)]
+  internal partial struct EvaluateRequestStateMachine : global::System.Runtime.CompilerServices.IAsyncStateMachine, global::Microsoft.FSharp.Core.CompilerServices.IResumableStateMachine<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Caddis.Run>>
+  {
+    public TaskStateMachineData<global::Caddis.Run> Data;
+
+    public int ResumptionPoint;
+
+    public global::Caddis.FsiHost @this;
+    public global::Caddis.EvalRequest req;
+    public global::System.Runtime.CompilerServices.TaskAwaiter awaiter;
+    int IResumableStateMachine<TaskStateMachineData<global::Caddis.Run>>.ResumptionPoint => ResumptionPoint;
+    TaskStateMachineData<global::Caddis.Run> IResumableStateMachine<TaskStateMachineData<global::Caddis.Run>>.Data { get => Data; set => Data = value; }
+  }
+
+  [global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Auto, CharSet = global::System.Runtime.InteropServices.CharSet.Auto)]
+  [global::System.Runtime.CompilerServices.SpecialName]
+  [CompilationMapping(SourceConstructFlags.Closure)]
+  internal partial struct ParseAndCheckStateMachine : global::System.Runtime.CompilerServices.IAsyncStateMachine, global::Microsoft.FSharp.Core.CompilerServices.IResumableStateMachine<global::Microsoft.FSharp.Control.TaskStateMachineData<global::Caddis.Diagnostic[]>>
+  {
+    public TaskStateMachineData<global::Caddis.Diagnostic[]> Data;
+
+    public int ResumptionPoint;
+
+    public global::Caddis.FsiHost @this;
+
+    public string code;
+
+    public string scriptPath;
+
+    public global::System.Runtime.CompilerServices.TaskAwaiter<global::Caddis.Diagnostic[]> awaiter;
+
+    public global::System.Runtime.CompilerServices.TaskAwaiter<global::Caddis.Diagnostic[]> awaiter0;
+
+    public global::System.Runtime.CompilerServices.TaskAwaiter awaiter1;
+    int IResumableStateMachine<TaskStateMachineData<global::Caddis.Diagnostic[]>>.ResumptionPoint => ResumptionPoint;
+    TaskStateMachineData<global::Caddis.Diagnostic[]> IResumableStateMachine<TaskStateMachineData<global::Caddis.Diagnostic[]>>.Data { get => Data; set => Data = value; }
   }
 
   [global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Auto, CharSet = global::System.Runtime.InteropServices.CharSet.Auto)]
@@ -589,15 +602,5 @@ internal static partial class ScriptHostHelpers
     int IResumableStateMachine<TaskStateMachineData<Unit>>.ResumptionPoint => ResumptionPoint;
     TaskStateMachineData<Unit> IResumableStateMachine<TaskStateMachineData<Unit>>.Data { get => Data; set => Data = value; }
   }
-
-  [global::System.Serializable]
-  internal sealed partial class EvaluationFunc : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Caddis.RunOutcome>
-  {
-    [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-    public global::Caddis.FsiHost @this;
-
-    public global::FSharp.Compiler.Interactive.Shell.FsiEvaluationSession Session;
-
-    public global::Caddis.Run run;
-  }
+#endif
 }

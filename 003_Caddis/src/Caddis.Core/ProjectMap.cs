@@ -35,6 +35,14 @@ namespace Caddis
       return ArrayModule.TryPick<string, int>(new LineNumberFinder(marker), text.Split('\n'));
     }
 
+    /// <summary>The exception a run ended with, and the line of the script it was thrown at.</summary>
+    public static ExceptionInfo ofExn(string scriptPath, Exception e)
+    {
+      Exception x = strip(e is AggregateException a && a.InnerExceptions.Count == 1 ? a.InnerException : e);
+      string text = x.ToString();
+      return new ExceptionInfo(x.GetType().FullName, x.Message, text, findScriptLine(string.IsNullOrEmpty(scriptPath) ? "stdin.fsx" : scriptPath, text));
+    }
+
     public static JsonNode toJson(ExceptionInfo x)
     {
       return Json.ObjectFromProperties(ListModule.OfArray(new[]
@@ -144,6 +152,25 @@ namespace Caddis
         new Tuple<string, JsonNode>("endLine", JsonValue.Create(d.endLineNumber)),
         new Tuple<string, JsonNode>("endColumn", JsonValue.Create(d.endColumnNumber))
       }));
+    }
+  }
+
+  public static class Proc
+  {
+    /// <summary>Whether a process with this id runs.</summary>
+    public static bool isRunning(int pid)
+    {
+      try
+      {
+        using (System.Diagnostics.Process p = System.Diagnostics.Process.GetProcessById(pid))
+        {
+          return !p.HasExited;
+        }
+      }
+      catch (Exception)
+      {
+        return false;
+      }
     }
   }
 

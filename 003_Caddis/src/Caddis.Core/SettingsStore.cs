@@ -10,7 +10,7 @@ namespace Caddis {
   public partial class SettingsStore {
     /// <summary>The default state folder: a Caddis folder within SpecialFolder.ApplicationData.</summary>
     public static string DefaultFolder {
-      get { return global::System.IO.Path.Combine(global::System.Environment.GetFolderPath(global::System.Environment.SpecialFolder.ApplicationData), "Caddis"); }
+      get { return global::System.IO.Path.Combine(global::System.Environment.GetFolderPath(global::System.Environment.SpecialFolder.ApplicationData, global::System.Environment.SpecialFolderOption.Create), "Caddis"); }
     }
     internal string folder;
     internal global::Caddis.CaddisSettings defaults;

@@ -160,4 +160,17 @@ namespace Caddis {
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
     internal static readonly ThreadMode _unique_Background = new ThreadMode(1);
   }
+
+  public static class ThreadModeModule {
+    /// <summary>'ui' or 'background', as the tools and the settings file spell it.</summary>
+    public static string toString(global::Caddis.ThreadMode m) => m.IsBackground ? "background" : "ui";
+
+    public static FSharpOption<global::Caddis.ThreadMode> tryParse(string s) {
+      switch ((s ?? "").Trim().ToLowerInvariant()) {
+        case "ui": return FSharpOption<global::Caddis.ThreadMode>.Some(global::Caddis.ThreadMode.UiThread);
+        case "background": return FSharpOption<global::Caddis.ThreadMode>.Some(global::Caddis.ThreadMode.Background);
+        default: return null;
+      }
+    }
+  }
 }

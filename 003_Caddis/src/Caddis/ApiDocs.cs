@@ -19,16 +19,21 @@ public partial class ApiDocs(ICaddisHost host)
 {
     internal ICaddisHost host = host;
 
-    internal static readonly int maxChars = 7_000;
-    internal static readonly int maxSearchResults = 25;
-    internal static readonly int maxSuggestions = 10;
+    // ApiDocsFunctions' static constructor sets the statics below to the values they are used with.
+    internal static int staticInitStage;
 
-    internal static readonly BindingFlags anyMember =
+    static ApiDocs() => _ = ApiDocsFunctions.StaticInitMarker;
+
+    internal static int maxChars = 7_000;
+    internal static int maxSearchResults = 25;
+    internal static int maxSuggestions = 10;
+
+    internal static BindingFlags anyMember =
         BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance;
-    internal static readonly BindingFlags declaredOnly =
+    internal static BindingFlags declaredOnly =
         BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance;
 
-    internal static readonly IDictionary<string, string> abbreviations = new Dictionary<string, string>
+    internal static IDictionary<string, string> abbreviations = new Dictionary<string, string>
     {
         ["json"] = "JSON", ["xml"] = "XML", ["http"] = "HTTP", ["url"] = "URL", ["uri"] = "URI", ["api"] = "API",
         ["ip"] = "IP", ["tcp"] = "TCP", ["udp"] = "UDP", ["html"] = "HTML", ["css"] = "CSS", ["ok"] = "OK",
@@ -36,7 +41,7 @@ public partial class ApiDocs(ICaddisHost host)
         ["ws"] = "WS", ["id"] = "ID", ["ui"] = "UI", ["io"] = "IO", ["fs"] = "FS"
     };
 
-    internal static readonly IDictionary<string, string> operatorNames = new Dictionary<string, string>
+    internal static IDictionary<string, string> operatorNames = new Dictionary<string, string>
     {
         ["op_Addition"] = "( + )", ["op_Subtraction"] = "( - )", ["op_Multiply"] = "( * )", ["op_Division"] = "( / )",
         ["op_Modulus"] = "( % )", ["op_UnaryNegation"] = "( ~-)", ["op_UnaryPlus"] = "( ~+)", ["op_Equality"] = "( = )",
@@ -46,7 +51,7 @@ public partial class ApiDocs(ICaddisHost host)
     };
 
     /// <summary>Compiler-generated members and plumbing that users should never see.</summary>
-    internal static readonly FSharpSet<string> objectMethods = new(new[]
+    internal static FSharpSet<string> objectMethods = new(new[]
     {
         "Equals", "GetHashCode", "GetType", "ToString", "ReferenceEquals", "MemberwiseClone", "Finalize",
         "IsDefined", "MemberType", "DeclaringType", "AsDelegate", "as_empty", "as_cons",
@@ -54,7 +59,7 @@ public partial class ApiDocs(ICaddisHost host)
         "HasSubtypeOrInterface", "ctor", "cctor"
     });
 
-    internal static readonly Regex sentenceEnd = new(@"[.!?](\s|$)");
+    internal static Regex sentenceEnd = new(@"[.!?](\s|$)");
 
     internal ConcurrentDictionary<Assembly, Type[]> typesCache = new(ReferenceEqualityComparer.Instance);
     internal ConcurrentDictionary<Assembly, IReadOnlyDictionary<string, string>> docsCache = new(ReferenceEqualityComparer.Instance);

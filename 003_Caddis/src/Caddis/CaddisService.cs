@@ -1,3 +1,6 @@
+using System;
+using System.Threading.Tasks;
+using Caddis;
 using Microsoft.FSharp.Core;
 
 namespace ApiDocsHelpers
@@ -16,6 +19,47 @@ namespace ApiDocsHelpers
                 return null;
             }
             return FSharpOption<string>.Some(value);
+        }
+
+        [Serializable]
+        internal sealed class IsNonBlankFunc : FSharpFunc<string, bool>
+        {
+            public override bool Invoke(string s) => !string.IsNullOrWhiteSpace(s);
+
+            internal static readonly IsNonBlankFunc Instance = new IsNonBlankFunc();
+        }
+
+        // A line of code that is not blank and not a comment.
+        [Serializable]
+        internal sealed class IsNonCommentLine : FSharpFunc<string, bool>
+        {
+            public override bool Invoke(string s) => s.Length > 0 && !s.StartsWith("//");
+
+            internal static readonly IsNonCommentLine Instance = new IsNonCommentLine();
+        }
+
+        // A run that made changes that can be undone.
+        [Serializable]
+        internal sealed class RunHasResultPredicate : FSharpFunc<Run, bool>
+        {
+            public override bool Invoke(Run r) => r.IsFinished && r.undoSerial != null;
+
+            internal static readonly RunHasResultPredicate Instance = new RunHasResultPredicate();
+        }
+
+        [Serializable]
+        internal sealed class UndoRunFunc : FSharpFunc<Unit, FSharpResult<string, string>>
+        {
+            public CaddisService service;
+            public Run run;
+
+            internal UndoRunFunc(CaddisService service, Run run)
+            {
+                this.service = service;
+                this.run = run;
+            }
+
+            public override FSharpResult<string, string> Invoke(Unit unitVar0) => service.host.Undo(run);
         }
     }
 }

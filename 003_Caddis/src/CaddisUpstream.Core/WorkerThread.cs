@@ -500,4 +500,19 @@ namespace Caddis
             return false;
         }
     }
+
+    public static class FsiStateModule
+    {
+        public static string toString(FsiState s)
+        {
+            switch (s.Tag)
+            {
+                case 0: return "not loaded";
+                case 1: return "initializing";
+                case 2: return "ready";
+                case 3: return "evaluating";
+                default: return "failed: " + ((FsiState.Failed)s).item;
+            }
+        }
+    }
 }

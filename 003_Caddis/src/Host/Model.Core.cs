@@ -53,8 +53,8 @@ public static class HostDialogModule
 public static class RunKindModule
 {
     public static string toString(RunKind k) => k.Tag switch {
-        RunKind.Tags.Commands => "commands",
-        RunKind.Tags.Export => "export",
+        1 => "commands",
+        2 => "export",
         _ => "fsharp",
     };
 }
@@ -69,6 +69,15 @@ public static partial class CommandReportModule
                 var (command, result) = tupledArg;
                 return command + ": " + result;
             }), s.commandPairs));
+
+    /// <summary>One line a step: its macro and what each of its commands ended with; then the macros not run.</summary>
+    public static FSharpList<string> stepLines(CommandReport r) =>
+        ListModule.OfSeq(r.stepList.Select(s => s.macroText + ": " + stepResult(s)
+                + (s.waitedAtValue != null ? $" (waited for input at '{s.waitedAtValue.Value}')" : ""))
+            .Concat(r.notRunList.Select(m => m + ": not run")));
+
+    /// <summary>Object ids as a JSON array.</summary>
+    public static JsonNode changedJson(string[] ids) => Json.ofStrings(ids);
 
     /// <summary>The report as JSON: the steps with their commands (in the order the script ran them), the commands not run, and the affected files.</summary>
     public static JsonNode toJson(CommandReport r) {
@@ -124,6 +133,10 @@ public static partial class FileItemModule
             default: return "application/octet-stream";
         }
     }
+
+    /// <summary>A file under <c>dir</c>: its name is its path relative to <c>dir</c>, with '/' between folders.</summary>
+    public static FileItem ofPath(string dir, string path) =>
+        new FileItem(Path.GetRelativePath(dir, path).Replace(Path.DirectorySeparatorChar, '/'), new FileInfo(path).Length, mimeOf(path), path);
 
     /// <summary>The files in a run folder (top level), sorted by name. A missing folder gives nothing yet.</summary>
     public static FileItem[] listFolder(string dir) =>

@@ -148,6 +148,16 @@ public partial class Run {
 public class RunRegistry {
     internal string rootDir;
 
+    // The runs of this process live under the temp folder's Caddis/{process id}.
+    public RunRegistry() {
+        DeleteStaleFolders();
+        rootDir = Path.Combine(Path.GetTempPath(), "Caddis", Environment.ProcessId.ToString());
+        Directory.CreateDirectory(rootDir);
+        runs = new ConcurrentDictionary<string, Run>();
+        order = new ConcurrentQueue<Run>();
+        maxKept = 100;
+    }
+
     // Remove stale Caddis scratch directories.
     public static void DeleteStaleFolders() {
         string root = Path.Combine(Path.GetTempPath(), "Caddis");

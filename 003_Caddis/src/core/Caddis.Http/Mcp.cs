@@ -14,7 +14,7 @@ namespace Caddis.Http
 {
     // The MCP endpoint: the tools it publishes and the JSON-RPC messages it answers with.
     [Serializable]
-    public class McpEndpoint
+    public partial class McpEndpoint
     {
         // ---- service.
 
@@ -23,12 +23,6 @@ namespace Caddis.Http
         internal FSharpList<McpTool> tools;
 
         // ---- JSON helpers.
-
-        internal static string[] supportedVersions;
-        internal static int defaultWaitMs;
-
-        // The properties both eval and check take.
-        internal static FSharpList<Tuple<string, JsonNode>> codeAndPath;
 
         internal static JsonNode strProp(string description) =>
             Json.ObjectFromProperties(FSharpList<Tuple<string, JsonNode>>.Cons(
@@ -321,13 +315,7 @@ namespace Caddis.Http
 
         internal JsonNode runResult(Request req, FSharpList<string> notes, long stdoutFrom, Run run)
         {
-            bool isError;
-            switch (run.outcome.iv)
-            {
-                case RunOutcome.Success s: isError = false; break;
-                case RunOutcome.Failure f: isError = false; break;
-                default: isError = true; break;
-            }
+            bool isError = !(run.outcome.RunState.IsOk || run.outcome.RunState.IsRunning);
             // A dialog is blocking whatever is running, so report the ones that are not
             // there because of this run only. One blocking a run that is already finished
             // is simply the application's dirty state, not something this run did.

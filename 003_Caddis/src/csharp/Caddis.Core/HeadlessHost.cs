@@ -17,6 +17,10 @@ public class HeadlessHost : IDisposable, ICaddisHost {
 
   internal WorkerThread UiThread;
 
+  public HeadlessHost() {
+    UiThread = new WorkerThread("Caddis UI");
+  }
+
   internal static HostInfo info = new HostInfo(
     "Headless",
     "caddis",

@@ -8,7 +8,7 @@ using Microsoft.FSharp.Control;
 namespace Caddis.UI
 {
   [global::System.Serializable]
-  [global::System.Runtime.CompilerServices.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.RecordType)]
+  [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.RecordType)]
   public sealed class RunRow : global::System.IEquatable<RunRow>, global::System.Collections.IStructuralEquatable, global::System.IComparable<RunRow>, global::System.IComparable, global::System.Collections.IStructuralComparable
   {
     [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
@@ -19,7 +19,7 @@ namespace Caddis.UI
     internal string rowTime;
     [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
     internal string rowCode;
-    [global::System.Runtime.CompilerServices.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]
+    [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]
     public string Id
     {
       [global::System.Diagnostics.DebuggerNonUserCode]
@@ -28,7 +28,7 @@ namespace Caddis.UI
         return rowId;
       }
     }
-    [global::System.Runtime.CompilerServices.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 1)]
+    [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 1)]
     public string Status
     {
       [global::System.Diagnostics.DebuggerNonUserCode]
@@ -37,7 +37,7 @@ namespace Caddis.UI
         return rowStatus;
       }
     }
-    [global::System.Runtime.CompilerServices.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 2)]
+    [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 2)]
     public string Time
     {
       [global::System.Diagnostics.DebuggerNonUserCode]
@@ -46,7 +46,7 @@ namespace Caddis.UI
         return rowTime;
       }
     }
-    [global::System.Runtime.CompilerServices.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 3)]
+    [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 3)]
     public string Code
     {
       [global::System.Diagnostics.DebuggerNonUserCode]

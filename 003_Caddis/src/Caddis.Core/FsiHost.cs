@@ -220,8 +220,13 @@ namespace Caddis
             lock (sync)
             {
                 failIfBusy();
-                string id = "r" + Interlocked.Increment(ref runs.counter);
-                string outDir = Path.Combine(runs.rootDir, id);
+                // Another server of this process may have used an id already.
+                string id, outDir;
+                do
+                {
+                    id = "r" + Interlocked.Increment(ref runs.counter);
+                    outDir = Path.Combine(runs.rootDir, id);
+                } while (Directory.Exists(outDir));
                 Directory.CreateDirectory(outDir);
                 var run = new Run(id, kind, mode, code, scriptPath, recordUndo, outDir, settings.Invoke(null).maxOutputChars);
                 runs.Add(run);

@@ -13,6 +13,14 @@ public class EmbeddedView : IDisposable
     internal bool disposed;
     public nint Handle => root.TryGetPlatformHandle()!.Handle;
 
+    // A top-level of the platform's embeddable kind holding 'content', laid out and rendering.
+    public EmbeddedView(Control content) {
+        root = new EmbeddableControlRoot();
+        root.Content = content;
+        root.Prepare();
+        root.StartRendering();
+    }
+
     // Match the embedded window's render scaling to its per-monitor DPI: when
     // they differ, send WM_DPICHANGED with the window's current rectangle in
     // parent coordinates.

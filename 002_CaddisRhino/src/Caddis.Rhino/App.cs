@@ -33,7 +33,7 @@ public static partial class App
         }
 
         lines.Add(
-            "F# session: " + FsiStateModule.toString(s.Service.Fsi.State) + ", runs on: " + (s.Service.Fsi.Mode.IsUi ? "ui" : "background") + " thread");
+            "F# session: " + FsiStateModule.toString(s.Service.Fsi.State) + ", runs on: " + (s.Service.Fsi.Mode.IsUiThread ? "ui" : "background") + " thread");
         lines.Add("Token file: " + s.TokenPath);
 
         return string.Join(line, lines);
@@ -62,7 +62,7 @@ public static partial class App
 
         if (!old.Equals(m))
         {
-            runAction(("scripts run on the " + (m.IsUi ? "ui" : "background") + " thread now, a new F# session was started."), FuncConvert.FromFunc<Unit, Task>(unitVar0 => s.Service.SetMode(m)));
+            runAction(("scripts run on the " + (m.IsUiThread ? "ui" : "background") + " thread now, a new F# session was started."), FuncConvert.FromFunc<Unit, Task>(unitVar0 => s.Service.SetMode(m)));
         }
         return null;
     }));

@@ -176,5 +176,12 @@ namespace Caddis.Rhino
     public class CaddisPanel : global::Eto.Forms.Panel
     {
         internal int State;
+
+        public CaddisPanel()
+        {
+            RhinoAvaloniaSetup.ensure();
+            this.Content = new AvaloniaHost { content = new global::Caddis.UI.PanelView(PanelServices.Host) };
+            this.State = 1;
+        }
     }
 }

@@ -23,6 +23,7 @@ namespace Caddis.Rhino
         internal static System.Drawing.Color color;
         internal static double thickness;
         internal static System.Reflection.FieldInfo pointerField;
+        internal static int StaticInitLevel;
 
         protected override void DrawForeground(global::Rhino.Display.DrawEventArgs e)
         {

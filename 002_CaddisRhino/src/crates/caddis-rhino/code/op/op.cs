@@ -567,6 +567,11 @@ namespace Caddis.Events {
             public global::Caddis.Rhino.RhinoHost @this;
             public FSharpFunc<Unit, T> Work;
             public global::System.Threading.Tasks.TaskCompletionSource<T> Completion;
+            internal RhinoHostTaskRunner(global::Caddis.Rhino.RhinoHost host, FSharpFunc<Unit, T> work, global::System.Threading.Tasks.TaskCompletionSource<T> completion) {
+                this.@this = host;
+                this.Work = work;
+                this.Completion = completion;
+            }
             internal void Invoke() {
                 try {
                     this.Completion.SetResult(RhinoDocHelpers.RunWithUiDepth<T>(this.@this, this.Work, null));
@@ -870,6 +875,7 @@ namespace Caddis.Events {
                         global::System.UInt32 serial = doc.BeginUndoRecord("Caddis " + this.run.Id);
                         if (serial != 0U) {
                             this.run.UndoSerial = FSharpOption<global::System.UInt32>.Some(serial);
+                            this.run.UndoSteps = 1;
                             this.run.DocSerial = doc.RuntimeSerialNumber;
                         }
                     }

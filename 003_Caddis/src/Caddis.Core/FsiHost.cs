@@ -363,19 +363,17 @@ namespace Caddis
             }
         }
 
-        /// <summary>The diagnostics of F# Interactive; those of the code itself have no file name.</summary>
+        /// <summary>The distinct diagnostics of F# Interactive; those of the code itself have no file name.</summary>
         internal static Diagnostic[] diagnostics(FSharpDiagnostic[] fcs)
         {
-            var result = new List<Diagnostic>();
-            foreach (FSharpDiagnostic d in fcs)
+            var marshaled = new Diagnostic[fcs.Length];
+            for (int i = 0; i < marshaled.Length; i++)
             {
-                Diagnostic x = DiagnosticModule.ofFcs(d);
-                string file = string.Equals(Path.GetFileName(x.fileName), "stdin.fsx", StringComparison.Ordinal) ? "" : x.fileName;
-                var y = new Diagnostic(x.severityText, x.messageText, x.errorCode, file, x.startLineNumber, x.startColumnNumber, x.endLineNumber, x.endColumnNumber);
-                if (!result.Contains(y))
-                    result.Add(y);
+                Diagnostic d = DiagnosticModule.ofFcs(fcs[i]);
+                string file = string.Equals(Path.GetFileName(d.fileName), "stdin.fsx", StringComparison.Ordinal) ? "" : d.fileName;
+                marshaled[i] = new Diagnostic(d.severityText, d.messageText, d.errorCode, file, d.startLineNumber, d.startColumnNumber, d.endLineNumber, d.endColumnNumber);
             }
-            return result.ToArray();
+            return Microsoft.FSharp.Collections.ArrayModule.Distinct(marshaled);
         }
 
         /// <summary>Writes to the stream of its kind of the current run, or else to <c>fallback</c>.</summary>

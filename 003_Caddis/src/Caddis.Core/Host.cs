@@ -452,18 +452,7 @@ internal static partial class ScriptHostHelpers
       var parsed = result.Item1;
       var checkedFile = result.Item2;
       var fcsDiagnostics = global::Microsoft.FSharp.Collections.ArrayModule.Append<global::FSharp.Compiler.Diagnostics.FSharpDiagnostic>(parsed.Diagnostics, checkedFile.Diagnostics);
-      var cmp = fcsDiagnostics;
-      var marshaledDiagnostics = new global::Caddis.Diagnostic[cmp.Length];
-      for (var i = 0; i < marshaledDiagnostics.Length; ++i)
-      {
-        var diag = global::Caddis.DiagnosticModule.ofFcs(cmp[i]);
-        var fixedFile = global::System.IO.Path.GetFileName(diag.fileName);
-        var fixedFsiDisplayedFileName = string.Equals(fixedFile, "stdin.fsx", global::System.StringComparison.Ordinal)
-        ? "" : diag.fileName;
-        marshaledDiagnostics[i] = new global::Caddis.Diagnostic(diag.severityText, diag.messageText, diag.errorCode, fixedFsiDisplayedFileName, diag.startLineNumber, diag.startColumnNumber, diag.endLineNumber, diag.endColumnNumber);
-      }
-
-      return global::Microsoft.FSharp.Collections.ArrayModule.Distinct<global::Caddis.Diagnostic>(marshaledDiagnostics);
+      return global::Caddis.FsiHost.diagnostics(fcsDiagnostics);
     }
   }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Caddis.Events;
 using Microsoft.FSharp.Core;
 using Rhino;
 

@@ -1,7 +1,6 @@
 using System;
 using Rhino;
 using Rhino.Commands;
-using Caddis.Events;
 
 namespace Caddis.Rhino
 {

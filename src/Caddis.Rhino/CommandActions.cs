@@ -3,7 +3,7 @@ using Rhino.Commands;
 using Rhino.Input.Custom;
 using Caddis.Rhino;
 
-namespace Caddis.Events
+namespace Caddis.Rhino
 {
     internal static class CommandActions
     {

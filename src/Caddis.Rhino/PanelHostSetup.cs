@@ -2,7 +2,7 @@ using Microsoft.FSharp.Core;
 using Caddis.UI;
 using Caddis.Rhino;
 
-namespace Caddis.Events
+namespace Caddis.Rhino
 {
   internal static class PanelHostSetup
   {

@@ -1,5 +1,4 @@
 using System;
-using Caddis.Events;
 using Caddis.UI;
 using Eto.Forms;
 using Microsoft.FSharp.Core;

@@ -1,7 +1,7 @@
 using System;
 using Microsoft.FSharp.Core;
 
-namespace Caddis.Events {
+namespace Caddis.Rhino {
     internal static partial class RhinoDocHelpers
     {
         internal sealed partial class GuidTextConverter {

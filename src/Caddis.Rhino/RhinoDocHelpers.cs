@@ -9,7 +9,7 @@ using Rhino.Commands;
 using Rhino.DocObjects;
 using Rhino.DocObjects.Tables;
 
-namespace Caddis.Events {
+namespace Caddis.Rhino {
     internal static partial class RhinoDocHelpers
     {
         internal static JsonNode BuildDocumentSummary(global::Rhino.RhinoDoc doc, global::Microsoft.FSharp.Core.Unit unitVar0) {

@@ -11,7 +11,6 @@ using System.Text.Json.Nodes;
 using Rhino;
 using Rhino.Display;
 using Caddis;
-using Caddis.Events;
 
 namespace Caddis.Rhino
 {

@@ -13,7 +13,6 @@ using Rhino.DocObjects;
 using Rhino.Commands;
 using Rhino.Display;
 using Caddis;
-using Caddis.Events;
 
 namespace Caddis.Rhino
 {

@@ -13,7 +13,7 @@ namespace Caddis.Rhino
         {
             get
             {
-                return Caddis.Events.ConduitHolder.ConduitLazy;
+                return Caddis.Rhino.ConduitHolder.ConduitLazy;
             }
         }
 
@@ -44,7 +44,7 @@ namespace Caddis.Rhino
     }
 }
 
-namespace Caddis.Events
+namespace Caddis.Rhino
 {
     internal static class ConduitHolder
     {
@@ -95,7 +95,7 @@ namespace Caddis.Rhino
         {
             get
             {
-                return Caddis.Events.HostMetadata.McpTextCatalog;
+                return Caddis.Rhino.HostMetadata.McpTextCatalog;
             }
         }
 
@@ -104,7 +104,7 @@ namespace Caddis.Rhino
         {
             get
             {
-                return Caddis.Events.HostMetadata.Host;
+                return Caddis.Rhino.HostMetadata.Host;
             }
         }
 
@@ -128,7 +128,7 @@ namespace Caddis.Rhino
     }
 }
 
-namespace Caddis.Events
+namespace Caddis.Rhino
 {
     internal static class HostMetadata
     {

@@ -1,6 +1,6 @@
 using Microsoft.FSharp.Core;
 
-namespace Caddis.Events;
+namespace Caddis.Rhino;
 
 internal static class ServerHolder
 {

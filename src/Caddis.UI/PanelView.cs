@@ -10,7 +10,6 @@ using Avalonia.Media;
 using Avalonia.Styling;
 using Avalonia.Threading;
 using AvaloniaEdit;
-using ApiDocsHelpers;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 

@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
-using ApiDocsHelpers;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 
@@ -174,7 +173,7 @@ public partial class ApiDocs
 }
 }
 
-namespace ApiDocsHelpers
+namespace Caddis
 {
     internal static partial class ApiDocsFunctions
     {

@@ -10,7 +10,6 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
-using ApiDocsHelpers;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 

@@ -11,7 +11,7 @@ using System.Linq;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 
-namespace ApiDocsHelpers
+namespace Caddis
 {
     internal static partial class ApiDocsFunctions
     {

@@ -100,7 +100,7 @@ namespace Caddis
       public int CompareTo(global::Caddis.Diagnostic obj) {
         if (this != null) {
           if (obj != null) {
-            return global::ApiDocsHelpers.RecordHelpers.CompareDiagnostics(this, obj, null);
+            return global::Caddis.RecordHelpers.CompareDiagnostics(this, obj, null);
           } else {
             return 1;
           }
@@ -120,7 +120,7 @@ namespace Caddis
         global::Caddis.Diagnostic b = this;
         if (b != null) {
           if (a != null) {
-            return global::ApiDocsHelpers.RecordHelpers.CompareDiagnosticObjects(b, obj, a, null);
+            return global::Caddis.RecordHelpers.CompareDiagnosticObjects(b, obj, a, null);
           } else {
             return 1;
           }
@@ -134,7 +134,7 @@ namespace Caddis
       }
       public int GetHashCode(IEqualityComparer comp) {
         if (this != null) {
-          return global::ApiDocsHelpers.RecordHelpers.HashDiagnostic(this, null);
+          return global::Caddis.RecordHelpers.HashDiagnostic(this, null);
         } else {
           return 0;
         }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using ApiDocsHelpers;
 using FSharp.Compiler.Diagnostics;
 using FSharp.Compiler.Interactive;
 using Microsoft.FSharp.Core;
@@ -420,7 +419,7 @@ namespace Caddis
     }
 }
 
-namespace ApiDocsHelpers
+namespace Caddis
 {
     internal static partial class ScriptHostHelpers
     {

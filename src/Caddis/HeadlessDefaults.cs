@@ -1,7 +1,7 @@
 using System;
 using Microsoft.FSharp.Core;
 
-namespace ApiDocsHelpers;
+namespace Caddis;
 
 // Functions used by the headless host.
 internal static class HeadlessDefaults {

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using Caddis;
 using Microsoft.FSharp.Core;
 
-namespace ApiDocsHelpers
+namespace Caddis
 {
     internal static class HelperFunctions
     {

@@ -279,7 +279,7 @@ namespace Caddis
     {
       if (this != null)
       {
-        return global::ApiDocsHelpers.RecordHelpers.CompareMcpTexts(this, (McpTexts)obj, null);
+        return global::Caddis.RecordHelpers.CompareMcpTexts(this, (McpTexts)obj, null);
       }
       else
       {
@@ -304,7 +304,7 @@ namespace Caddis
       McpTexts a = (McpTexts)obj;
       if (this != null)
       {
-        return global::ApiDocsHelpers.RecordHelpers.CompareMcpTextsWith(comp, this, obj, (McpTexts)a, null);
+        return global::Caddis.RecordHelpers.CompareMcpTextsWith(comp, this, obj, (McpTexts)a, null);
       }
       else
       {
@@ -323,7 +323,7 @@ namespace Caddis
     {
       if (this != null)
       {
-        return global::ApiDocsHelpers.RecordHelpers.HashMcpTexts(comp, this, null);
+        return global::Caddis.RecordHelpers.HashMcpTexts(comp, this, null);
       }
       else
       {
@@ -342,7 +342,7 @@ namespace Caddis
       {
         if ((object)(McpTexts)obj != null)
         {
-          return global::ApiDocsHelpers.RecordHelpers.McpTextsEqual(this, (McpTexts)obj, comp, null);
+          return global::Caddis.RecordHelpers.McpTextsEqual(this, (McpTexts)obj, comp, null);
         }
         else
         {
@@ -397,7 +397,7 @@ namespace Caddis
                       {
                         if (string.Equals(this.cancelText, obj.cancelText))
                         {
-                          return global::ApiDocsHelpers.RecordHelpers.McpTextsEqualNoComparer(this, obj, null);
+                          return global::Caddis.RecordHelpers.McpTextsEqualNoComparer(this, obj, null);
                         }
                         else
                         {

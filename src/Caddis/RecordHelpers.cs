@@ -5,7 +5,7 @@ using Caddis;
 using Caddis.Http;
 using Microsoft.FSharp.Core;
 
-namespace ApiDocsHelpers
+namespace Caddis
 {
     // Structural comparison, hashing and JSON of the record types.
     internal static class RecordHelpers

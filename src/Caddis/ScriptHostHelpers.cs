@@ -3,7 +3,7 @@ using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Core.CompilerServices;
 using static Microsoft.FSharp.Core.ExtraTopLevelOperators;
 
-namespace ApiDocsHelpers;
+namespace Caddis;
 
 #nullable enable
 
@@ -83,7 +83,7 @@ internal static partial class ScriptHostHelpers
       return char.IsLetterOrDigit(c);
     }
 
-    internal static readonly global::ApiDocsHelpers.ScriptHostHelpers.CharLetterOrDigitPredicate Instance = new global::ApiDocsHelpers.ScriptHostHelpers.CharLetterOrDigitPredicate();
+    internal static readonly global::Caddis.ScriptHostHelpers.CharLetterOrDigitPredicate Instance = new global::Caddis.ScriptHostHelpers.CharLetterOrDigitPredicate();
   }
 
   [global::System.Serializable]
@@ -179,8 +179,8 @@ internal static partial class ScriptHostHelpers
           object result;
           try
           {
-            var ctx = new global::Caddis.ScriptState.Context(run, new global::ApiDocsHelpers.ScriptHostHelpers.RunFunctionInvokerA(this.@this, run));
-            result = global::Caddis.ScriptState.withContext<object>(ctx, new global::ApiDocsHelpers.ScriptHostHelpers.FunctionWrapper(Body));
+            var ctx = new global::Caddis.ScriptState.Context(run, new global::Caddis.ScriptHostHelpers.RunFunctionInvokerA(this.@this, run));
+            result = global::Caddis.ScriptState.withContext<object>(ctx, new global::Caddis.ScriptHostHelpers.FunctionWrapper(Body));
           }
           finally
           {
@@ -448,7 +448,7 @@ internal static partial class ScriptHostHelpers
       }
       else { }
 
-      var result = @this.withCheckFolder<global::System.Tuple<global::FSharp.Compiler.CodeAnalysis.FSharpParseFileResults, global::FSharp.Compiler.CodeAnalysis.FSharpCheckFileResults, global::FSharp.Compiler.CodeAnalysis.FSharpCheckProjectResults>>(Session, scriptPath, new global::ApiDocsHelpers.ScriptHostHelpers.ParseAndCheckInteractionFunc(code, Session));
+      var result = @this.withCheckFolder<global::System.Tuple<global::FSharp.Compiler.CodeAnalysis.FSharpParseFileResults, global::FSharp.Compiler.CodeAnalysis.FSharpCheckFileResults, global::FSharp.Compiler.CodeAnalysis.FSharpCheckProjectResults>>(Session, scriptPath, new global::Caddis.ScriptHostHelpers.ParseAndCheckInteractionFunc(code, Session));
       var parsed = result.Item1;
       var checkedFile = result.Item2;
       var fcsDiagnostics = global::Microsoft.FSharp.Collections.ArrayModule.Append<global::FSharp.Compiler.Diagnostics.FSharpDiagnostic>(parsed.Diagnostics, checkedFile.Diagnostics);
@@ -549,8 +549,8 @@ internal static partial class ScriptHostHelpers
   internal sealed class DeadlineStateMachineHolder
   {
     [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-    public global::ApiDocsHelpers.ScriptHostHelpers.DeadlineStateMachine StateMachine;
-    public DeadlineStateMachineHolder(global::ApiDocsHelpers.ScriptHostHelpers.DeadlineStateMachine stateMachine) { this.StateMachine = stateMachine; }
+    public global::Caddis.ScriptHostHelpers.DeadlineStateMachine StateMachine;
+    public DeadlineStateMachineHolder(global::Caddis.ScriptHostHelpers.DeadlineStateMachine stateMachine) { this.StateMachine = stateMachine; }
   }
 
   [global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Auto, CharSet = global::System.Runtime.InteropServices.CharSet.Auto)]

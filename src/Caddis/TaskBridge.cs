@@ -20,7 +20,7 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 
-namespace ApiDocsHelpers {
+namespace Caddis {
 	internal static class TaskBridge {
 		internal static void RunAndComplete<T>(FSharpFunc<Unit, T> f, TaskCompletionSource<T> tcs, Unit unitVar0) {
 			try {

@@ -18,7 +18,7 @@ namespace Caddis
         {
             this.name = name;
             queue = new BlockingCollection<FSharpFunc<Unit, Unit>>();
-            thread = new Thread(new ApiDocsHelpers.TaskBridge.WorkerThreadRunner { @this = this }.Invoke, 16 * 1024 * 1024);
+            thread = new Thread(new Caddis.TaskBridge.WorkerThreadRunner { @this = this }.Invoke, 16 * 1024 * 1024);
             thread.Name = name;
             thread.IsBackground = true;
             thread.Start();
@@ -39,11 +39,11 @@ namespace Caddis
             TaskCompletionSource<T> tcs = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
             if (IsCurrent)
             {
-                ApiDocsHelpers.TaskBridge.RunAndComplete(f, tcs, null);
+                Caddis.TaskBridge.RunAndComplete(f, tcs, null);
             }
             else
             {
-                queue.Add(new ApiDocsHelpers.TaskBridge.CompletionAction<T>(f, tcs));
+                queue.Add(new Caddis.TaskBridge.CompletionAction<T>(f, tcs));
             }
             return tcs.Task;
         }

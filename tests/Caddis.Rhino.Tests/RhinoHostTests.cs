@@ -3,7 +3,6 @@ using System.IO;
 using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
-using Caddis.Events;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Rhino;

@@ -6,7 +6,6 @@ using System.Text.Json.Nodes; // JsonArray, JsonNode, JsonObject, JsonValue
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Core.CompilerServices;
-using ApiDocsHelpers;
 
 using Json = Caddis.Json;
 

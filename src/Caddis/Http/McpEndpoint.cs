@@ -8,7 +8,6 @@ using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
-using ApiDocsHelpers;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 

@@ -59,7 +59,7 @@ internal sealed class McpTool : IEquatable<McpTool>, IStructuralEquatable
 
     public int GetHashCode(IEqualityComparer comp)
     {
-        return ApiDocsHelpers.McpHelpers.GetToolHashCode(comp, this, null);
+        return Caddis.McpHelpers.GetToolHashCode(comp, this, null);
     }
 
     public override int GetHashCode()
@@ -73,7 +73,7 @@ internal sealed class McpTool : IEquatable<McpTool>, IStructuralEquatable
         {
             return false;
         }
-        return ApiDocsHelpers.McpHelpers.ToolsEqual(this, obj, comp, null);
+        return Caddis.McpHelpers.ToolsEqual(this, obj, comp, null);
     }
 
     public bool Equals(object obj, IEqualityComparer comp)

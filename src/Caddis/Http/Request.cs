@@ -66,7 +66,7 @@ namespace Caddis.Http
 		public int GetHashCode(IEqualityComparer comp)
 		{
 			if (this != null)
-				return ApiDocsHelpers.RequestHashing.ComputeRequestHash(comp, this, null);
+				return Caddis.RequestHashing.ComputeRequestHash(comp, this, null);
 			else return 0;
 		}
 

@@ -32,8 +32,8 @@ public class EmbeddedView : IDisposable
         if (dpi == 0 || Math.Abs(dpi / 96.0 - root.RenderScaling) <= 0.001) return;
         var rect = new Win32.Rect();
         if (!Win32.GetWindowRect(hwnd, ref rect)) return;
-        int _ = Win32.MapWindowPoints(default, Win32.GetParent(hwnd), ref rect, 2);
-        nint __ = Win32.SendMessage(hwnd, 736u /* WM_DPICHANGED */, (nint)((dpi << 16) | dpi), ref rect);
+        Win32.MapWindowPoints(default, Win32.GetParent(hwnd), ref rect, 2);
+        Win32.SendMessage(hwnd, 736u /* WM_DPICHANGED */, (nint)((dpi << 16) | dpi), ref rect);
     }
     void IDisposable.Dispose() {
         if (disposed) return;

@@ -1,9 +1,6 @@
 using System;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
-using Microsoft.FSharp.Linq.RuntimeHelpers;
-using Microsoft.FSharp.Quotations;
-using Microsoft.FSharp.Control;
 
 namespace Caddis.UI
 {
@@ -190,10 +187,9 @@ namespace Caddis.UI
     }
     public bool Equals(object obj, global::System.Collections.IEqualityComparer comp)
     {
-      global::Caddis.UI.RunRow _this = this;
-      global::Caddis.UI.RunRow Observed = obj as global::Caddis.UI.RunRow;
-      if (Observed != null)
-        return _this.Equals(Observed, comp);
+      global::Caddis.UI.RunRow row = obj as global::Caddis.UI.RunRow;
+      if (row != null)
+        return this.Equals(row, comp);
       else
         return false;
     }
@@ -216,9 +212,9 @@ namespace Caddis.UI
     }
     public sealed override bool Equals(object obj)
     {
-      global::Caddis.UI.RunRow Observed = obj as global::Caddis.UI.RunRow;
-      if (Observed != null)
-        return this.Equals(Observed);
+      global::Caddis.UI.RunRow row = obj as global::Caddis.UI.RunRow;
+      if (row != null)
+        return this.Equals(row);
       else
         return false;
     }

@@ -33,10 +33,10 @@ namespace Caddis
             this.runs = runs;
             this.mode = mode;
             this.settings = settings;
-            fsiOut = new RunWriter(this, OutputKind.FsiOutput, TextWriter.Null, new ScriptHostHelpers.EchoOutputForwarderC { @this = this });
-            fsiErr = new RunWriter(this, OutputKind.FsiOutput, TextWriter.Null, new ScriptHostHelpers.EchoOutputForwarderD { @this = this });
-            Console.SetOut(new RunWriter(this, OutputKind.Stdout, Console.Out, new ScriptHostHelpers.EchoOutputForwarderA { @this = this }));
-            Console.SetError(new RunWriter(this, OutputKind.Stderr, Console.Error, new ScriptHostHelpers.EchoOutputForwarderB { @this = this }));
+            fsiOut = new RunWriter(this, OutputKind.FsiOutput, TextWriter.Null, new ScriptHostHelpers.EchoOutputForwarder { @this = this });
+            fsiErr = new RunWriter(this, OutputKind.FsiOutput, TextWriter.Null, new ScriptHostHelpers.EchoOutputForwarder { @this = this });
+            Console.SetOut(new RunWriter(this, OutputKind.Stdout, Console.Out, new ScriptHostHelpers.EchoOutputForwarder { @this = this }));
+            Console.SetError(new RunWriter(this, OutputKind.Stderr, Console.Error, new ScriptHostHelpers.EchoOutputForwarder { @this = this }));
         }
 
         public FsiState State
@@ -126,7 +126,7 @@ namespace Caddis
                 return FSharpResult<string, string>.NewError($"Run '{run.id}' is an export, it can't be cancelled.");
             // Off the caller's thread: stopping code waits until it can be stopped, e.g. after a Sleep or a native call.
             if (run.TryStartCancellation())
-                Task.Run(() => new ScriptHostHelpers.CancellationSourceHolder(run.cancellation).Invoke(null));
+                Task.Run(() => new ScriptHostHelpers.CancelSourceFunc(run.cancellation).Invoke(null));
             if (run.kind.IsFSharpCode && run.mode.IsUiThread)
                 return FSharpResult<string, string>.NewError($"Run '{run.id}' runs on the UI thread, so it can't be cancelled, only a command it waits in for input is.");
             return FSharpResult<string, string>.NewOk($"Cancelled run '{run.id}'.");
@@ -266,7 +266,7 @@ namespace Caddis
                 host.BeforeRun(run);
                 try
                 {
-                    var ctx = new ScriptState.Context(run, new ScriptHostHelpers.RunFunctionInvokerB { @this = this, run = run });
+                    var ctx = new ScriptState.Context(run, new ScriptHostHelpers.RunUiInvoker(this, run));
                     outcome = ScriptState.withContext(ctx, new ScriptHostHelpers.EvaluationFunc { @this = this, Session = session, run = run });
                 }
                 catch (Exception e)
@@ -294,7 +294,7 @@ namespace Caddis
             CancellationToken token = run.CancellationToken;
             using (token.Register(new ScriptHostHelpers.CancelOnceCallback(token, completion, phase).Invoke))
             {
-                host.InvokeOnUi(new ScriptHostHelpers.RunExecutionStep { @this = this, run = run, Body = f, token = token, completion = completion, phase = phase })
+                host.InvokeOnUi(new ScriptHostHelpers.UiCallbackRunner { @this = this, run = run, Body = f, token = token, completion = completion, phase = phase })
                     .ContinueWith(new ScriptHostHelpers.TaskCompletionBridge(completion).Invoke);
                 return completion.Task.GetAwaiter().GetResult();
             }
@@ -423,7 +423,7 @@ namespace Caddis
 {
     internal static partial class ScriptHostHelpers
     {
-        internal sealed partial class CancellationSourceHolder
+        internal sealed partial class CancelSourceFunc
         {
             public override Unit Invoke(Unit unitVar0)
             {
@@ -432,9 +432,9 @@ namespace Caddis
             }
         }
 
-        internal sealed partial class RunFunctionInvokerA
+        internal sealed partial class RunUiInvoker
         {
-            internal RunFunctionInvokerA(Caddis.FsiHost host, Caddis.Run run)
+            internal RunUiInvoker(Caddis.FsiHost host, Caddis.Run run)
             {
                 @this = host;
                 this.run = run;
@@ -494,7 +494,7 @@ namespace Caddis
         }
     }
 
-    internal static class AsyncContext
+    internal static class OnUiCallbacks
     {
         // The function of a Caddis.Script.OnUi call, as the untyped function a run's context invokes.
         [Serializable]

@@ -80,7 +80,7 @@ namespace Caddis
       {
         FSharpOption<ScriptState.Context> value = context;
         ScriptState.Context value_1 = value.Value;
-        return global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.UnboxGeneric<T>(value_1.UiInvoker.Invoke(new global::System.Func<object>(new global::Caddis.AsyncContext.UiCallback<T>(f).Invoke)));
+        return global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.UnboxGeneric<T>(value_1.UiInvoker.Invoke(new global::System.Func<object>(new global::Caddis.OnUiCallbacks.UiCallback<T>(f).Invoke)));
       }
       else
       {

@@ -21,46 +21,7 @@ internal static partial class ScriptHostHelpers
   internal static global::Caddis.RunOutcome WithDiagnostics(global::Caddis.Diagnostic[] diags, global::Caddis.RunOutcome o) { return new Caddis.RunOutcome(o.RunState, o.ValuePair, diags, o.FailureInfo, o.MessageText); }
 
   [global::System.Serializable]
-  internal sealed class EchoOutputForwarderA : global::Microsoft.FSharp.Core.OptimizedClosures.FSharpFunc<global::Caddis.OutputKind, string, global::Microsoft.FSharp.Core.Unit>
-  {
-    [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-    public global::Caddis.FsiHost @this;
-
-    public override global::Microsoft.FSharp.Core.Unit Invoke(global::Caddis.OutputKind kind, string text)
-    {
-      @this.echo(kind, text);
-      return null;
-    }
-  }
-
-  [global::System.Serializable]
-  internal sealed class EchoOutputForwarderB : global::Microsoft.FSharp.Core.OptimizedClosures.FSharpFunc<global::Caddis.OutputKind, string, global::Microsoft.FSharp.Core.Unit>
-  {
-    [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-    public global::Caddis.FsiHost @this;
-
-    public override global::Microsoft.FSharp.Core.Unit Invoke(global::Caddis.OutputKind kind, string text)
-    {
-      @this.echo(kind, text);
-      return null;
-    }
-  }
-
-  [global::System.Serializable]
-  internal sealed class EchoOutputForwarderC : global::Microsoft.FSharp.Core.OptimizedClosures.FSharpFunc<global::Caddis.OutputKind, string, global::Microsoft.FSharp.Core.Unit>
-  {
-    [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-    public global::Caddis.FsiHost @this;
-
-    public override global::Microsoft.FSharp.Core.Unit Invoke(global::Caddis.OutputKind kind, string text)
-    {
-      @this.echo(kind, text);
-      return null;
-    }
-  }
-
-  [global::System.Serializable]
-  internal sealed class EchoOutputForwarderD : global::Microsoft.FSharp.Core.OptimizedClosures.FSharpFunc<global::Caddis.OutputKind, string, global::Microsoft.FSharp.Core.Unit>
+  internal sealed class EchoOutputForwarder : global::Microsoft.FSharp.Core.OptimizedClosures.FSharpFunc<global::Caddis.OutputKind, string, global::Microsoft.FSharp.Core.Unit>
   {
     [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
     public global::Caddis.FsiHost @this;
@@ -87,12 +48,12 @@ internal static partial class ScriptHostHelpers
   }
 
   [global::System.Serializable]
-  internal sealed partial class CancellationSourceHolder : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Core.Unit>
+  internal sealed partial class CancelSourceFunc : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Core.Unit>
   {
     public global::System.Threading.CancellationTokenSource Source;
 
     [global::System.Diagnostics.DebuggerNonUserCode()]
-    internal CancellationSourceHolder(global::System.Threading.CancellationTokenSource source) { this.Source = source; }
+    internal CancelSourceFunc(global::System.Threading.CancellationTokenSource source) { this.Source = source; }
   }
 
   [global::System.Serializable]
@@ -140,7 +101,7 @@ internal static partial class ScriptHostHelpers
   }
 
   [global::System.Serializable]
-  internal sealed class RunExecutionStep : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Core.Unit>
+  internal sealed class UiCallbackRunner : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Core.Unit>
   {
     [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
     public global::Caddis.FsiHost @this;
@@ -179,7 +140,7 @@ internal static partial class ScriptHostHelpers
           object result;
           try
           {
-            var ctx = new global::Caddis.ScriptState.Context(run, new global::Caddis.ScriptHostHelpers.RunFunctionInvokerA(this.@this, run));
+            var ctx = new global::Caddis.ScriptState.Context(run, new global::Caddis.ScriptHostHelpers.RunUiInvoker(this.@this, run));
             result = global::Caddis.ScriptState.withContext<object>(ctx, new global::Caddis.ScriptHostHelpers.FunctionWrapper(Body));
           }
           finally
@@ -187,8 +148,7 @@ internal static partial class ScriptHostHelpers
             run.EndUiCallback();
           }
 
-          var value = result;
-          _ = completion.TrySetResult(value);
+          _ = completion.TrySetResult(result);
         }
         catch (global::System.Exception ex)
         {
@@ -204,7 +164,7 @@ internal static partial class ScriptHostHelpers
   }
 
   [global::System.Serializable]
-  internal sealed partial class RunFunctionInvokerA : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Func<object>, object>
+  internal sealed partial class RunUiInvoker : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Func<object>, object>
   {
     [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
     public global::Caddis.FsiHost @this;
@@ -256,20 +216,6 @@ internal static partial class ScriptHostHelpers
   }
 
   [global::System.Serializable]
-  internal sealed class RunFunctionInvokerB : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Func<object>, object>
-  {
-    [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-    public global::Caddis.FsiHost @this;
-
-    public global::Caddis.Run run;
-
-    public override object Invoke(global::System.Func<object> f)
-    {
-      return @this.invokeForRun(run, f);
-    }
-  }
-
-  [global::System.Serializable]
   internal sealed class EvaluateOnThreadClosure : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Core.Unit>
   {
     public global::Caddis.FsiHost @this;
@@ -296,10 +242,10 @@ internal static partial class ScriptHostHelpers
     {
       if (t.IsFaulted)
       {
-        var aggregate = @this.stripInvocation(t.Exception);
-        var message = global::Caddis.ExceptionInfoModule.ofExn(run.scriptPath, aggregate);
+        var e = @this.stripInvocation(t.Exception);
+        var exn = global::Caddis.ExceptionInfoModule.ofExn(run.scriptPath, e);
         var failed = global::Caddis.RunOutcomeModule.ofStatus(global::Caddis.RunStatus.RuntimeError);
-        var info = new global::Caddis.RunOutcome(failed.RunState, failed.ValuePair, failed.DiagnosticList, global::Microsoft.FSharp.Core.FSharpOption<global::Caddis.ExceptionInfo>.Some(message), failed.MessageText);
+        var info = new global::Caddis.RunOutcome(failed.RunState, failed.ValuePair, failed.DiagnosticList, global::Microsoft.FSharp.Core.FSharpOption<global::Caddis.ExceptionInfo>.Some(exn), failed.MessageText);
         @this.finishRun(run, info);
       }
     }
@@ -336,21 +282,20 @@ internal static partial class ScriptHostHelpers
     public override global::Microsoft.FSharp.Core.Unit Invoke(global::Microsoft.FSharp.Core.Unit unitVar0)
     {
       run.isStarted = true;
-      global::Microsoft.FSharp.Core.FSharpOption<string> missing;
+      global::Microsoft.FSharp.Core.FSharpOption<string> reason;
       try
       {
-        missing = Host.host.CannotRunReason();
+        reason = Host.host.CannotRunReason();
       }
       catch (global::System.Exception ex)
       {
         var error = (global::System.Exception)(ex is global::System.Runtime.CompilerServices.RuntimeWrappedException re ? re.WrappedException : ex);
-        missing = global::Microsoft.FSharp.Core.FSharpOption<string>.Some(error.Message);
+        reason = global::Microsoft.FSharp.Core.FSharpOption<string>.Some(error.Message);
       }
 
-      var mayRun = missing;
       global::Caddis.RunOutcome info;
-      if (mayRun != null)
-        info = global::Caddis.RunOutcomeModule.withMessage(global::Caddis.RunStatus.Rejected, mayRun.Value);
+      if (reason != null)
+        info = global::Caddis.RunOutcomeModule.withMessage(global::Caddis.RunStatus.Rejected, reason.Value);
       else
       {
         try
@@ -383,9 +328,9 @@ internal static partial class ScriptHostHelpers
     {
       if (t.IsFaulted)
       {
-        var message = global::Caddis.ExceptionInfoModule.ofExn("", Host.stripInvocation(t.Exception));
+        var exn = global::Caddis.ExceptionInfoModule.ofExn("", Host.stripInvocation(t.Exception));
         var failed = global::Caddis.RunOutcomeModule.ofStatus(global::Caddis.RunStatus.RuntimeError);
-        var info = new global::Caddis.RunOutcome(failed.RunState, failed.ValuePair, failed.DiagnosticList, global::Microsoft.FSharp.Core.FSharpOption<global::Caddis.ExceptionInfo>.Some(message), failed.MessageText);
+        var info = new global::Caddis.RunOutcome(failed.RunState, failed.ValuePair, failed.DiagnosticList, global::Microsoft.FSharp.Core.FSharpOption<global::Caddis.ExceptionInfo>.Some(exn), failed.MessageText);
         Host.finishRun(run, info);
       }
     }
@@ -446,7 +391,6 @@ internal static partial class ScriptHostHelpers
       {
         @this.includeScriptFolder(Session, scriptPath);
       }
-      else { }
 
       var result = @this.withCheckFolder<global::System.Tuple<global::FSharp.Compiler.CodeAnalysis.FSharpParseFileResults, global::FSharp.Compiler.CodeAnalysis.FSharpCheckFileResults, global::FSharp.Compiler.CodeAnalysis.FSharpCheckProjectResults>>(Session, scriptPath, new global::Caddis.ScriptHostHelpers.ParseAndCheckInteractionFunc(code, Session));
       var parsed = result.Item1;

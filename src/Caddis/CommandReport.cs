@@ -208,19 +208,19 @@ public sealed class CommandReport : IEquatable<CommandReport>, IStructuralEquata
 	internal FSharpList<string> notRunList;
 
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	internal string[] createdPaths;
+	internal string[] createdIds;
 
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	internal string[] changedPaths;
+	internal string[] changedIds;
 
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 	internal FSharpList<Tuple<string, int>> changedGroupCounts;
 
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	internal string[] deletedPaths;
+	internal string[] deletedIds;
 
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	internal FSharpOption<string[]> selectedPaths;
+	internal FSharpOption<string[]> selectedIds;
 
 	[CompilationMapping(SourceConstructFlags.Field, 0)]
 	public FSharpList<CommandStep> steps {
@@ -242,7 +242,7 @@ public sealed class CommandReport : IEquatable<CommandReport>, IStructuralEquata
 	public string[] created {
 		[DebuggerNonUserCode]
 		get {
-			return createdPaths;
+			return createdIds;
 		}
 	}
 
@@ -250,7 +250,7 @@ public sealed class CommandReport : IEquatable<CommandReport>, IStructuralEquata
 	public string[] changed {
 		[DebuggerNonUserCode]
 		get {
-			return changedPaths;
+			return changedIds;
 		}
 	}
 
@@ -266,7 +266,7 @@ public sealed class CommandReport : IEquatable<CommandReport>, IStructuralEquata
 	public string[] deleted {
 		[DebuggerNonUserCode]
 		get {
-			return deletedPaths;
+			return deletedIds;
 		}
 	}
 
@@ -274,7 +274,7 @@ public sealed class CommandReport : IEquatable<CommandReport>, IStructuralEquata
 	public FSharpOption<string[]> selected {
 		[DebuggerNonUserCode]
 		get {
-			return selectedPaths;
+			return selectedIds;
 		}
 	}
 
@@ -282,11 +282,11 @@ public sealed class CommandReport : IEquatable<CommandReport>, IStructuralEquata
 	public CommandReport(FSharpList<CommandStep> steps, FSharpList<string> notRun, string[] created, string[] changed, FSharpList<Tuple<string, int>> changedGroups, string[] deleted, FSharpOption<string[]> selected) {
 		stepList = steps;
 		notRunList = notRun;
-		createdPaths = created;
-		changedPaths = changed;
+		createdIds = created;
+		changedIds = changed;
 		changedGroupCounts = changedGroups;
-		deletedPaths = deleted;
-		selectedPaths = selected;
+		deletedIds = deleted;
+		selectedIds = selected;
 	}
 
 	public override string ToString() {
@@ -318,7 +318,7 @@ public sealed class CommandReport : IEquatable<CommandReport>, IStructuralEquata
 				if (num2 > 0) {
 					return num2;
 				}
-				return ((IStructuralComparable)new Tuple<string[], string[], FSharpList<Tuple<string, int>>, string[], FSharpOption<string[]>>(createdPaths, changedPaths, changedGroupCounts, deletedPaths, selectedPaths)).CompareTo((object)new Tuple<string[], string[], FSharpList<Tuple<string, int>>, string[], FSharpOption<string[]>>(obj.createdPaths, obj.changedPaths, obj.changedGroupCounts, obj.deletedPaths, obj.selectedPaths), (IComparer)LanguagePrimitives.GenericComparer);
+				return ((IStructuralComparable)new Tuple<string[], string[], FSharpList<Tuple<string, int>>, string[], FSharpOption<string[]>>(createdIds, changedIds, changedGroupCounts, deletedIds, selectedIds)).CompareTo((object)new Tuple<string[], string[], FSharpList<Tuple<string, int>>, string[], FSharpOption<string[]>>(obj.createdIds, obj.changedIds, obj.changedGroupCounts, obj.deletedIds, obj.selectedIds), (IComparer)LanguagePrimitives.GenericComparer);
 			}
 			return 1;
 		}
@@ -356,7 +356,7 @@ public sealed class CommandReport : IEquatable<CommandReport>, IStructuralEquata
 				if (num2 > 0) {
 					return num2;
 				}
-				return ((IStructuralComparable)new Tuple<string[], string[], FSharpList<Tuple<string, int>>, string[], FSharpOption<string[]>>(createdPaths, changedPaths, changedGroupCounts, deletedPaths, selectedPaths)).CompareTo((object)new Tuple<string[], string[], FSharpList<Tuple<string, int>>, string[], FSharpOption<string[]>>(commandReport.createdPaths, commandReport.changedPaths, commandReport.changedGroupCounts, commandReport.deletedPaths, commandReport.selectedPaths), comp);
+				return ((IStructuralComparable)new Tuple<string[], string[], FSharpList<Tuple<string, int>>, string[], FSharpOption<string[]>>(createdIds, changedIds, changedGroupCounts, deletedIds, selectedIds)).CompareTo((object)new Tuple<string[], string[], FSharpList<Tuple<string, int>>, string[], FSharpOption<string[]>>(commandReport.createdIds, commandReport.changedIds, commandReport.changedGroupCounts, commandReport.deletedIds, commandReport.selectedIds), comp);
 			}
 			return 1;
 		}
@@ -368,7 +368,7 @@ public sealed class CommandReport : IEquatable<CommandReport>, IStructuralEquata
 
 	public int GetHashCode(IEqualityComparer comp) {
 		if (this != null) {
-			return ((IStructuralEquatable)new Tuple<FSharpList<CommandStep>, FSharpList<string>, string[], string[], FSharpList<Tuple<string, int>>, string[], FSharpOption<string[]>>(stepList, notRunList, createdPaths, changedPaths, changedGroupCounts, deletedPaths, selectedPaths)).GetHashCode(comp);
+			return ((IStructuralEquatable)new Tuple<FSharpList<CommandStep>, FSharpList<string>, string[], string[], FSharpList<Tuple<string, int>>, string[], FSharpOption<string[]>>(stepList, notRunList, createdIds, changedIds, changedGroupCounts, deletedIds, selectedIds)).GetHashCode(comp);
 		}
 		return 0;
 	}
@@ -380,7 +380,7 @@ public sealed class CommandReport : IEquatable<CommandReport>, IStructuralEquata
 	public bool Equals(CommandReport obj, IEqualityComparer comp) {
 		if (this != null) {
 			if (obj != null) {
-				return ((IStructuralEquatable)new Tuple<FSharpList<CommandStep>, FSharpList<string>, string[], string[], FSharpList<Tuple<string, int>>, string[], FSharpOption<string[]>>(stepList, notRunList, createdPaths, changedPaths, changedGroupCounts, deletedPaths, selectedPaths)).Equals((object)new Tuple<FSharpList<CommandStep>, FSharpList<string>, string[], string[], FSharpList<Tuple<string, int>>, string[], FSharpOption<string[]>>(obj.stepList, obj.notRunList, obj.createdPaths, obj.changedPaths, obj.changedGroupCounts, obj.deletedPaths, obj.selectedPaths), comp);
+				return ((IStructuralEquatable)new Tuple<FSharpList<CommandStep>, FSharpList<string>, string[], string[], FSharpList<Tuple<string, int>>, string[], FSharpOption<string[]>>(stepList, notRunList, createdIds, changedIds, changedGroupCounts, deletedIds, selectedIds)).Equals((object)new Tuple<FSharpList<CommandStep>, FSharpList<string>, string[], string[], FSharpList<Tuple<string, int>>, string[], FSharpOption<string[]>>(obj.stepList, obj.notRunList, obj.createdIds, obj.changedIds, obj.changedGroupCounts, obj.deletedIds, obj.selectedIds), comp);
 			}
 			return false;
 		}
@@ -400,11 +400,11 @@ public sealed class CommandReport : IEquatable<CommandReport>, IStructuralEquata
 			if (obj != null) {
 				if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(stepList, obj.stepList)) {
 					if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(notRunList, obj.notRunList)) {
-						if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(createdPaths, obj.createdPaths)) {
-							if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(changedPaths, obj.changedPaths)) {
+						if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(createdIds, obj.createdIds)) {
+							if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(changedIds, obj.changedIds)) {
 								if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(changedGroupCounts, obj.changedGroupCounts)) {
-									if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(deletedPaths, obj.deletedPaths)) {
-										return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(selectedPaths, obj.selectedPaths);
+									if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(deletedIds, obj.deletedIds)) {
+										return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(selectedIds, obj.selectedIds);
 									}
 									return false;
 								}

@@ -222,26 +222,26 @@ namespace Caddis
     IEquatable<CommandRequest>, IStructuralEquatable, IComparable<CommandRequest>, IComparable, IStructuralComparable
   {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    internal string[] macroNames;
+    internal string[] macrosValue;
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    internal FSharpOption<string[]> selectNames;
+    internal FSharpOption<string[]> selectValue;
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     internal FSharpOption<System.TimeSpan> inputTimeoutValue;
 
     [CompilationMapping(SourceConstructFlags.Field, 0)]
     [DebuggerNonUserCode]
-    public string[] macros => macroNames;
+    public string[] macros => macrosValue;
     [CompilationMapping(SourceConstructFlags.Field, 1)]
     [DebuggerNonUserCode]
-    public FSharpOption<string[]> select => selectNames;
+    public FSharpOption<string[]> select => selectValue;
     [CompilationMapping(SourceConstructFlags.Field, 2)]
     [DebuggerNonUserCode]
     public FSharpOption<System.TimeSpan> inputTimeout => inputTimeoutValue;
     [DynamicDependency(DynamicallyAccessedMemberTypes.PublicFields | DynamicallyAccessedMemberTypes.NonPublicFields | DynamicallyAccessedMemberTypes.PublicProperties | DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(CommandRequest))]
     public CommandRequest(string[] macros, FSharpOption<string[]> select, FSharpOption<TimeSpan> inputTimeout)
     {
-      this.macroNames = macros;
-      this.selectNames = select;
+      this.macrosValue = macros;
+      this.selectValue = select;
       this.inputTimeoutValue = inputTimeout;
     }
     public override string ToString() => ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<CommandRequest, string>>(new PrintfFormat<FSharpFunc<CommandRequest, string>, Unit, string, string, CommandRequest>("%+A")).Invoke(this);
@@ -260,10 +260,10 @@ namespace Caddis
       var objTemp = (CommandRequest)obj;
       if (objTemp == null)
         return 1;
-      int result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, macroNames, objTemp.macroNames);
+      int result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, macrosValue, objTemp.macrosValue);
       if (result != 0)
         return result;
-      result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, selectNames, objTemp.selectNames);
+      result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, selectValue, objTemp.selectValue);
       if (result != 0)
         return result;
       return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, inputTimeoutValue, objTemp.inputTimeoutValue);
@@ -273,8 +273,8 @@ namespace Caddis
     {
       int hash = 0;
       hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, inputTimeoutValue) + ((hash << 6) + (hash >> 2)));
-      hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, selectNames) + ((hash << 6) + (hash >> 2)));
-      hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, macroNames) + ((hash << 6) + (hash >> 2)));
+      hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, selectValue) + ((hash << 6) + (hash >> 2)));
+      hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, macrosValue) + ((hash << 6) + (hash >> 2)));
       return hash;
     }
 
@@ -286,8 +286,8 @@ namespace Caddis
     public bool Equals(CommandRequest obj, IEqualityComparer comp)
     {
       return obj != null
-        && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, macroNames, obj.macroNames)
-        && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, selectNames, obj.selectNames)
+        && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, macrosValue, obj.macrosValue)
+        && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, selectValue, obj.selectValue)
         && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, inputTimeoutValue, obj.inputTimeoutValue);
     }
 
@@ -299,8 +299,8 @@ namespace Caddis
     public bool Equals(CommandRequest obj)
     {
       return obj != null
-        && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(macroNames, obj.macroNames)
-        && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(selectNames, obj.selectNames)
+        && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(macrosValue, obj.macrosValue)
+        && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(selectValue, obj.selectValue)
         && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(inputTimeoutValue, obj.inputTimeoutValue);
     }
 

@@ -272,9 +272,9 @@ namespace Caddis
                 catch (Exception e)
                 {
                     RunOutcome failed = RunOutcomeModule.ofStatus(RunStatus.RuntimeError);
-                    outcome = new RunOutcome(failed.RunState, null, failed.DiagnosticList, FSharpOption<ExceptionInfo>.Some(ExceptionInfoModule.ofExn(run.scriptPath, stripInvocation(e))), null);
+                    outcome = new RunOutcome(failed.StatusValue, null, failed.DiagnosticsValue, FSharpOption<ExceptionInfo>.Some(ExceptionInfoModule.ofExn(run.scriptPath, stripInvocation(e))), null);
                 }
-                FSharpResult<Unit, string> after = host.AfterRun(run, outcome.RunState);
+                FSharpResult<Unit, string> after = host.AfterRun(run, outcome.StatusValue);
                 if (after.IsError)
                     run.AddNote(after.ErrorValue);
             }

@@ -77,11 +77,11 @@ public static partial class CommandReportModule
             .Concat(r.notRunList.Select(m => m + ": not run")));
 
     /// <summary>Object ids as a JSON array.</summary>
-    public static JsonNode changedJson(string[] ids) => Json.ofStrings(ids);
+    public static JsonNode idsJson(string[] ids) => Json.ofStrings(ids);
 
     /// <summary>The report as JSON: the steps with their commands (in the order the script ran them), the commands not run, and the affected files.</summary>
     public static JsonNode toJson(CommandReport r) {
-        var fileItems = FSharpFunc<string[], JsonNode>.FromConverter(changedJson);
+        var idsJsonFunc = FSharpFunc<string[], JsonNode>.FromConverter(idsJson);
         var steps = new ListCollector<JsonNode>();
         for (var e = r.stepList; e.TailOrNull is not null; e = e.TailOrNull) {
             var s = e.HeadOrDefault;
@@ -94,10 +94,10 @@ public static partial class CommandReportModule
             }
             steps.Add(Json.ObjectFromProperties(ListModule.OfArray(new[] { new Tuple<string, JsonNode>("macro", Json.ofString(s.macroText)), new Tuple<string, JsonNode>("commands", Json.arr(commands.Close())), new Tuple<string, JsonNode>("waitedAt", Json.ofOption(FSharpFunc<string, JsonNode>.FromConverter(Json.ofString), s.waitedAtValue)) })));
         }
-        return Json.ObjectFromProperties(ListModule.OfArray(new[] { new Tuple<string, JsonNode>("steps", Json.arr(steps.Close())), new Tuple<string, JsonNode>("notRun", Json.arr(r.notRunList.Select(Json.ofString))), new Tuple<string, JsonNode>("created", changedJson(r.createdPaths)), new Tuple<string, JsonNode>("changed", changedJson(r.changedPaths)), new Tuple<string, JsonNode>("changedByGroup", r.changedGroupCounts.TailOrNull != null ? Json.ObjectFromProperties(ListModule.OfSeq(r.changedGroupCounts.Select(g => {
+        return Json.ObjectFromProperties(ListModule.OfArray(new[] { new Tuple<string, JsonNode>("steps", Json.arr(steps.Close())), new Tuple<string, JsonNode>("notRun", Json.arr(r.notRunList.Select(Json.ofString))), new Tuple<string, JsonNode>("created", idsJson(r.createdIds)), new Tuple<string, JsonNode>("changed", idsJson(r.changedIds)), new Tuple<string, JsonNode>("changedByGroup", r.changedGroupCounts.TailOrNull != null ? Json.ObjectFromProperties(ListModule.OfSeq(r.changedGroupCounts.Select(g => {
             var (name, n) = g;
             return new Tuple<string, JsonNode>(name, JsonValue.Create(n));
-        }))) : null), new Tuple<string, JsonNode>("deleted", changedJson(r.deletedPaths)), new Tuple<string, JsonNode>("selected", Json.ofOption(fileItems, r.selectedPaths)) }));
+        }))) : null), new Tuple<string, JsonNode>("deleted", idsJson(r.deletedIds)), new Tuple<string, JsonNode>("selected", Json.ofOption(idsJsonFunc, r.selectedIds)) }));
     }
 }
 

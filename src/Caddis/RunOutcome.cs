@@ -101,9 +101,9 @@ public sealed class RunKind : IEquatable<RunKind>, IStructuralEquatable, ICompar
 [Serializable]
 [CompilationMapping(SourceConstructFlags.RecordType)]
 public sealed class RunOutcome : IEquatable<RunOutcome>, IStructuralEquatable, IComparable<RunOutcome>, IComparable, IStructuralComparable {
-    internal RunStatus RunState;
+    internal RunStatus StatusValue;
     internal FSharpOption<Tuple<string, string>> ValuePair;
-    internal Diagnostic[] DiagnosticList;
+    internal Diagnostic[] DiagnosticsValue;
     internal FSharpOption<ExceptionInfo> FailureInfo;
     internal FSharpOption<string> MessageText;
 
@@ -113,19 +113,19 @@ public sealed class RunOutcome : IEquatable<RunOutcome>, IStructuralEquatable, I
         Diagnostic[] diagnostics,
         FSharpOption<ExceptionInfo> exn,
         FSharpOption<string> message) {
-        RunState = status;
+        StatusValue = status;
         ValuePair = value;
-        DiagnosticList = diagnostics;
+        DiagnosticsValue = diagnostics;
         FailureInfo = exn;
         MessageText = message;
     }
 
     [CompilationMapping(SourceConstructFlags.Field, 0)]
-    public RunStatus status => RunState;
+    public RunStatus status => StatusValue;
     [CompilationMapping(SourceConstructFlags.Field, 1)]
     public FSharpOption<Tuple<string, string>> value => ValuePair;
     [CompilationMapping(SourceConstructFlags.Field, 2)]
-    public Diagnostic[] diagnostics => DiagnosticList;
+    public Diagnostic[] diagnostics => DiagnosticsValue;
     [CompilationMapping(SourceConstructFlags.Field, 3)]
     public FSharpOption<ExceptionInfo> exn => FailureInfo;
     [CompilationMapping(SourceConstructFlags.Field, 4)]

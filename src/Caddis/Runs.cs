@@ -65,16 +65,16 @@ public partial class Run {
     public CaptureBuffer CommandLine { get { return commandLine; } }
 
     public RunOutcome Outcome { get { return outcome; } }
-    public RunStatus Status { get { return outcome.RunState; } }
+    public RunStatus Status { get { return outcome.StatusValue; } }
     public bool IsFinished {
         get {
-            var s = outcome.RunState;
+            var s = outcome.StatusValue;
             return !s.Equals(RunStatus.Running);
         }
     }
     public TimeSpan Duration {
         get {
-            RunStatus s = outcome.RunState;
+            RunStatus s = outcome.StatusValue;
             return s.Equals(RunStatus.Running) ? watch.Elapsed : duration;
         }
     }
@@ -118,7 +118,7 @@ public partial class Run {
             Field("id", ofString(id)),
             Field("kind", ofString(kind.Tag == 0 ? "fsharp" :
                                    kind.Tag == 1 ? "commands" : "export")),
-            Field("status", ofString(RunStatusModule.toString(result.RunState))),
+            Field("status", ofString(RunStatusModule.toString(result.StatusValue))),
             Field("started", JsonValue.Create(isStarted)),
             Field("mode", ofString(mode.Tag == 1 ? "background" : "ui")),
             Field("scriptPath", ofString(scriptPath)),
@@ -132,7 +132,7 @@ public partial class Run {
             Field("fsiOutput", ofString(fsiOut.View(0L, Int32.MaxValue).Item1)),
             Field("commandLine", ofString(commandLine.View(0L, Int32.MaxValue).Item1)),
             Field("outputTruncated", JsonValue.Create(truncated)),
-            Field("diagnostics", arr(SeqModule.Map<Diagnostic, JsonNode>(RecordHelpers.DiagnosticJsonConverter.Instance, result.DiagnosticList))),
+            Field("diagnostics", arr(SeqModule.Map<Diagnostic, JsonNode>(RecordHelpers.DiagnosticJsonConverter.Instance, result.DiagnosticsValue))),
             Field("exception", ofOption<ExceptionInfo>(RecordHelpers.ExceptionInfoJsonConverter.Instance, result.FailureInfo)),
             Field("commands", ofOption<CommandReport>(RecordHelpers.CommandReportJsonConverter.Instance, commandReport)),
             Field("undoable", JsonValue.Create(undoSerial != null)),

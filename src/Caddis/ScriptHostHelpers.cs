@@ -9,7 +9,7 @@ namespace Caddis;
 
 internal static partial class ScriptHostHelpers
 {
-  internal static global::Caddis.RunOutcome WithDiagnostics(global::Caddis.Diagnostic[] diags, global::Caddis.RunOutcome o) { return new Caddis.RunOutcome(o.RunState, o.ValuePair, diags, o.FailureInfo, o.MessageText); }
+  internal static global::Caddis.RunOutcome WithDiagnostics(global::Caddis.Diagnostic[] diags, global::Caddis.RunOutcome o) { return new Caddis.RunOutcome(o.StatusValue, o.ValuePair, diags, o.FailureInfo, o.MessageText); }
 
   [global::System.Serializable]
   internal sealed class EchoOutputForwarder : global::Microsoft.FSharp.Core.OptimizedClosures.FSharpFunc<global::Caddis.OutputKind, string, global::Microsoft.FSharp.Core.Unit>
@@ -207,7 +207,7 @@ internal static partial class ScriptHostHelpers
         var e = @this.stripInvocation(t.Exception);
         var exn = global::Caddis.ExceptionInfoModule.ofExn(run.scriptPath, e);
         var failed = global::Caddis.RunOutcomeModule.ofStatus(global::Caddis.RunStatus.RuntimeError);
-        var info = new global::Caddis.RunOutcome(failed.RunState, failed.ValuePair, failed.DiagnosticList, global::Microsoft.FSharp.Core.FSharpOption<global::Caddis.ExceptionInfo>.Some(exn), failed.MessageText);
+        var info = new global::Caddis.RunOutcome(failed.StatusValue, failed.ValuePair, failed.DiagnosticsValue, global::Microsoft.FSharp.Core.FSharpOption<global::Caddis.ExceptionInfo>.Some(exn), failed.MessageText);
         @this.finishRun(run, info);
       }
     }
@@ -292,7 +292,7 @@ internal static partial class ScriptHostHelpers
       {
         var exn = global::Caddis.ExceptionInfoModule.ofExn("", Host.stripInvocation(t.Exception));
         var failed = global::Caddis.RunOutcomeModule.ofStatus(global::Caddis.RunStatus.RuntimeError);
-        var info = new global::Caddis.RunOutcome(failed.RunState, failed.ValuePair, failed.DiagnosticList, global::Microsoft.FSharp.Core.FSharpOption<global::Caddis.ExceptionInfo>.Some(exn), failed.MessageText);
+        var info = new global::Caddis.RunOutcome(failed.StatusValue, failed.ValuePair, failed.DiagnosticsValue, global::Microsoft.FSharp.Core.FSharpOption<global::Caddis.ExceptionInfo>.Some(exn), failed.MessageText);
         Host.finishRun(run, info);
       }
     }

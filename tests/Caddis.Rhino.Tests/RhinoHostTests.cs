@@ -123,7 +123,7 @@ public class RhinoHostTests : IClassFixture<Rhino> {
     string fail(bool ran, bool inDialog, string result, string waitedAt) {
       var commands = result == null ? FSharpList<Tuple<string, string>>.Empty : ListModule.OfArray(new[] { Tuple.Create("Line", result) });
       FSharpOption<RunOutcome> o = r.Host.macroFailure(run, ran, inDialog, new CommandStep("-_Line", commands, waitedAt == null ? null : FSharpOption<string>.Some(waitedAt)));
-      return o == null ? null : RunStatusModule.toString(o.Value.RunState) + ": " + o.Value.MessageText.Value;
+      return o == null ? null : RunStatusModule.toString(o.Value.StatusValue) + ": " + o.Value.MessageText.Value;
     }
     Assert.Null(fail(true, false, "Nothing", null));
     Assert.StartsWith("runtimeError: '-_Line' ran no command", fail(true, false, null, null));

@@ -314,7 +314,7 @@ namespace Caddis.Http
 
         internal JsonNode runResult(Request req, FSharpList<string> notes, long stdoutFrom, Run run)
         {
-            bool isError = !(run.outcome.RunState.IsOk || run.outcome.RunState.IsRunning);
+            bool isError = !(run.outcome.StatusValue.IsOk || run.outcome.StatusValue.IsRunning);
             // A dialog is blocking whatever is running, so report the ones that are not
             // there because of this run only. One blocking a run that is already finished
             // is simply the application's dirty state, not something this run did.

@@ -116,22 +116,22 @@ public static partial class McpView
         FSharpList<string> changed;
         if (rows.IsEmpty)
         {
-            changed = SummarizeIds(runs, runId, "changed", c.changedPaths);
+            changed = SummarizeIds(runs, runId, "changed", c.changedIds);
         }
-        else if (c.changedPaths.Length > 0)
+        else if (c.changedIds.Length > 0)
         {
             string counts = string.Join(", ", ListModule.Map(CountLabelFormatter.Instance, rows));
-            string text = SaveIdsLog(runs, runId, "changed", c.changedPaths);
-            changed = FSharpList<string>.Cons($"changed ({c.changedPaths.Length}{text}): {counts}", FSharpList<string>.Empty);
+            string text = SaveIdsLog(runs, runId, "changed", c.changedIds);
+            changed = FSharpList<string>.Cons($"changed ({c.changedIds.Length}{text}): {counts}", FSharpList<string>.Empty);
         }
         else
         {
             changed = FSharpList<string>.Empty;
         }
 
-        FSharpList<string> created = SummarizeIds(runs, runId, "created", c.createdPaths);
-        FSharpList<string> deleted = SummarizeIds(runs, runId, "deleted", c.deletedPaths);
-        FSharpOption<string[]> selected = c.selectedPaths;
+        FSharpList<string> created = SummarizeIds(runs, runId, "created", c.createdIds);
+        FSharpList<string> deleted = SummarizeIds(runs, runId, "deleted", c.deletedIds);
+        FSharpOption<string[]> selected = c.selectedIds;
         FSharpList<string> selectedLines;
         if (selected is null)
             selectedLines = FSharpList<string>.Empty;
@@ -166,7 +166,7 @@ public static partial class McpView
         {
             string undoable = r.undoSteps > 1 ? $" ({r.undoSteps} undo steps)" : "";
             string edited = r.undoSerial is not null ? ", its changes can be undone with caddis_undo" + undoable : "";
-            text.Append($"Run {r.id}: {RunStatusModule.toString(r.outcome.RunState)} after {(long)r.Duration.TotalMilliseconds} ms{edited}.").Append('\n');
+            text.Append($"Run {r.id}: {RunStatusModule.toString(r.outcome.StatusValue)} after {(long)r.Duration.TotalMilliseconds} ms{edited}.").Append('\n');
         }
         else
         {
@@ -196,7 +196,7 @@ public static partial class McpView
         AppendSection(text, stdoutFrom > 0L ? $"stdout from character {stdoutFrom}" : "stdout", stdout);
         AppendSection(text, appName + " command line", command);
         AppendSection(text, "stderr", stderr);
-        AppendSection(text, "diagnostics", string.Join("\n", diagnosticLines(r.scriptPath, relevant(outcome.DiagnosticList))));
+        AppendSection(text, "diagnostics", string.Join("\n", diagnosticLines(r.scriptPath, relevant(outcome.DiagnosticsValue))));
         if (outcome.FailureInfo is not null)
             AppendSection(text, "exception", exceptionText(r.scriptPath, outcome.FailureInfo.Value));
 

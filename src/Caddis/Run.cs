@@ -116,11 +116,10 @@ public partial class Run {
 
         return ObjectFromProperties(ListModule.OfArray(new[] {
             Field("id", ofString(id)),
-            Field("kind", ofString(kind.Tag == 0 ? "fsharp" :
-                                   kind.Tag == 1 ? "commands" : "export")),
+            Field("kind", ofString(RunKindModule.toString(kind))),
             Field("status", ofString(RunStatusModule.toString(result.StatusValue))),
             Field("started", JsonValue.Create(isStarted)),
-            Field("mode", ofString(mode.Tag == 1 ? "background" : "ui")),
+            Field("mode", ofString(ThreadModeModule.toString(mode))),
             Field("scriptPath", ofString(scriptPath)),
             Field("startedAt", ofString(startedAt.ToString("o"))),
             Field("durationMs", JsonValue.Create((long)Duration.TotalMilliseconds)),

@@ -54,7 +54,7 @@ public class RunRegistry {
     // describe it as a FileItem for the reply.
     public FileItem SaveLog(string runId, string stream, string text) {
         string dir = Path.Combine(rootDir, "logs");
-        DirectoryInfo d = Directory.CreateDirectory(dir);
+        Directory.CreateDirectory(dir);
    
         string path = Path.Combine(dir, runId + "-" + stream + ".txt");
         File.WriteAllText(path, text);
@@ -68,8 +68,7 @@ public class RunRegistry {
         while (order.Count > maxKept) {
             Run dropped = null;
             if (order.TryDequeue(out dropped)) {
-                Run ignored = null;
-                runs.TryRemove(dropped.id, out ignored);
+                runs.TryRemove(dropped.id, out _);
             }
         }
     }

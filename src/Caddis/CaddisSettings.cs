@@ -87,42 +87,36 @@ namespace Caddis {
               return i1;
             }
           }
-          c = LanguagePrimitives.GenericComparer;
           {
             int i2 = ((System.IComparable)this.listenOnLanEnabled).CompareTo(obj.listenOnLanEnabled);
             if (i2 != 0) {
               return i2;
             }
           }
-          c = LanguagePrimitives.GenericComparer;
           {
             int i3 = ((System.IComparable)this.autoStartEnabled).CompareTo(obj.autoStartEnabled);
             if (i3 != 0) {
               return i3;
             }
           }
-          c = LanguagePrimitives.GenericComparer;
           {
             int i4 = this.threadModeSetting.CompareTo(obj.threadModeSetting, c);
             if (i4 != 0) {
               return i4;
             }
           }
-          c = LanguagePrimitives.GenericComparer;
           {
             int i5 = ((System.IComparable)this.echoOutputEnabled).CompareTo(obj.echoOutputEnabled);
             if (i5 != 0) {
               return i5;
             }
           }
-          c = LanguagePrimitives.GenericComparer;
           {
             int i6 = ((System.IComparable)this.cancelWaitingCommandsEnabled).CompareTo(obj.cancelWaitingCommandsEnabled);
             if (i6 != 0) {
               return i6;
             }
           }
-          c = LanguagePrimitives.GenericComparer;
           {
             int i7 = ((System.IComparable)this.maxOutputCharCount).CompareTo(obj.maxOutputCharCount);
             if (i7 != 0) {
@@ -219,18 +213,12 @@ namespace Caddis {
       else {
         if ((object)obj != null) {
           if (this.portNumber == obj.portNumber) {
-            global::Caddis.CaddisSettings y = this;
-            if (y.listenOnLanEnabled == obj.listenOnLanEnabled) {
-              global::Caddis.CaddisSettings y1 = y;
-              if (y1.autoStartEnabled == obj.autoStartEnabled) {
-                global::Caddis.CaddisSettings y2 = y1;
-                if (y2.threadModeSetting.Equals(obj.threadModeSetting, comp)) {
-                  global::Caddis.CaddisSettings y3 = y2;
-                  if (y3.echoOutputEnabled == obj.echoOutputEnabled) {
-                    global::Caddis.CaddisSettings y4 = y3;
-                    if (y4.cancelWaitingCommandsEnabled == obj.cancelWaitingCommandsEnabled) {
-                      global::Caddis.CaddisSettings y5 = y4;
-                      if (y5.maxOutputCharCount == obj.maxOutputCharCount) {
+            if (this.listenOnLanEnabled == obj.listenOnLanEnabled) {
+              if (this.autoStartEnabled == obj.autoStartEnabled) {
+                if (this.threadModeSetting.Equals(obj.threadModeSetting, comp)) {
+                  if (this.echoOutputEnabled == obj.echoOutputEnabled) {
+                    if (this.cancelWaitingCommandsEnabled == obj.cancelWaitingCommandsEnabled) {
+                      if (this.maxOutputCharCount == obj.maxOutputCharCount) {
                         return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<string[]>(comp, this.extraFsiArgumentList, obj.extraFsiArgumentList);
                       }
                       else {
@@ -279,18 +267,12 @@ namespace Caddis {
       else {
         if ((object)obj != null) {
           if (this.portNumber == obj.portNumber) {
-            global::Caddis.CaddisSettings y = this;
-            if (y.listenOnLanEnabled == obj.listenOnLanEnabled) {
-              global::Caddis.CaddisSettings y1 = y;
-              if (y1.autoStartEnabled == obj.autoStartEnabled) {
-                global::Caddis.CaddisSettings y2 = y1;
-                if (y2.threadModeSetting.Equals(obj.threadModeSetting)) {
-                  global::Caddis.CaddisSettings y3 = y2;
-                  if (y3.echoOutputEnabled == obj.echoOutputEnabled) {
-                    global::Caddis.CaddisSettings y4 = y3;
-                    if (y4.cancelWaitingCommandsEnabled == obj.cancelWaitingCommandsEnabled) {
-                      global::Caddis.CaddisSettings y5 = y4;
-                      if (y5.maxOutputCharCount == obj.maxOutputCharCount) {
+            if (this.listenOnLanEnabled == obj.listenOnLanEnabled) {
+              if (this.autoStartEnabled == obj.autoStartEnabled) {
+                if (this.threadModeSetting.Equals(obj.threadModeSetting)) {
+                  if (this.echoOutputEnabled == obj.echoOutputEnabled) {
+                    if (this.cancelWaitingCommandsEnabled == obj.cancelWaitingCommandsEnabled) {
+                      if (this.maxOutputCharCount == obj.maxOutputCharCount) {
                         return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<string[]>(this.extraFsiArgumentList, obj.extraFsiArgumentList);
                       }
                       else {

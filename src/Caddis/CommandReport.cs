@@ -53,14 +53,13 @@ public sealed class CommandStep : IEquatable<CommandStep>, IStructuralEquatable,
 	}
 
 	public override string ToString() {
-		return ExtraTopLevelOperators.PrintFormatToString((PrintfFormat<FSharpFunc<CommandStep, string>, Unit, string, string>)new PrintfFormat<FSharpFunc<CommandStep, string>, Unit, string, string, CommandStep>("%+A")).Invoke(this);
+		return ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<CommandStep, string>, Unit, string, string, CommandStep>("%+A")).Invoke(this);
 	}
 
 	public int CompareTo(CommandStep obj) {
 		if (this != null) {
 			if (obj != null) {
 				int num;
-				IComparer genericComparer = LanguagePrimitives.GenericComparer;
 				num = string.CompareOrdinal(macroText, obj.macroText);
 				if (num < 0) {
 					return num;
@@ -68,7 +67,6 @@ public sealed class CommandStep : IEquatable<CommandStep>, IStructuralEquatable,
 				if (num > 0) {
 					return num;
 				}
-				genericComparer = LanguagePrimitives.GenericComparer;
 				int num2;
 				FSharpList<Tuple<string, string>> fSharpList = commandPairs;
 				FSharpList<Tuple<string, string>> obj2 = obj.commandPairs;
@@ -290,14 +288,13 @@ public sealed class CommandReport : IEquatable<CommandReport>, IStructuralEquata
 	}
 
 	public override string ToString() {
-		return ExtraTopLevelOperators.PrintFormatToString((PrintfFormat<FSharpFunc<CommandReport, string>, Unit, string, string>)new PrintfFormat<FSharpFunc<CommandReport, string>, Unit, string, string, CommandReport>("%+A")).Invoke(this);
+		return ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<CommandReport, string>, Unit, string, string, CommandReport>("%+A")).Invoke(this);
 	}
 
 	public int CompareTo(CommandReport obj) {
 		if (this != null) {
 			if (obj != null) {
 				int num;
-				IComparer genericComparer = LanguagePrimitives.GenericComparer;
 				FSharpList<CommandStep> fSharpList = stepList;
 				FSharpList<CommandStep> obj2 = obj.stepList;
 				num = ((IComparable<FSharpList<CommandStep>>)fSharpList).CompareTo(obj2);
@@ -307,7 +304,6 @@ public sealed class CommandReport : IEquatable<CommandReport>, IStructuralEquata
 				if (num > 0) {
 					return num;
 				}
-				genericComparer = LanguagePrimitives.GenericComparer;
 				int num2;
 				FSharpList<string> fSharpList2 = notRunList;
 				FSharpList<string> obj3 = obj.notRunList;

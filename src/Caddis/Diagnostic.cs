@@ -234,7 +234,6 @@ namespace Caddis
         if (this != null) {
           if (obj != null) {
             int num;
-            IComparer comparer = LanguagePrimitives.GenericComparer;
             string strA = this.exceptionTypeName;
             string strB = obj.exceptionTypeName;
             num = string.CompareOrdinal(strA, strB);
@@ -245,7 +244,6 @@ namespace Caddis
               if (num > 0) {
                 num2 = num;
               } else {
-                comparer = LanguagePrimitives.GenericComparer;
                 string strA2 = this.exceptionMessage;
                 string strB2 = obj.exceptionMessage;
                 num = string.CompareOrdinal(strA2, strB2);
@@ -255,7 +253,6 @@ namespace Caddis
                   if (num > 0) {
                     num2 = num;
                   } else {
-                    comparer = LanguagePrimitives.GenericComparer;
                     string strA3 = this.exceptionText;
                     string strB3 = obj.exceptionText;
                     num = string.CompareOrdinal(strA3, strB3);
@@ -288,10 +285,10 @@ namespace Caddis
         return this.CompareTo((global::Caddis.ExceptionInfo)obj);
       }
       public int CompareTo(object obj, IComparer comp) {
-        global::Caddis.ExceptionInfo a = (global::Caddis.ExceptionInfo)(object)obj;
+        global::Caddis.ExceptionInfo a = (global::Caddis.ExceptionInfo)obj;
         global::Caddis.ExceptionInfo b = this;
         if (b != null) {
-          if ((global::Caddis.ExceptionInfo)(object)obj != null) {
+          if ((global::Caddis.ExceptionInfo)obj != null) {
             int num;
             string strA = this.exceptionTypeName;
             string strB = a.exceptionTypeName;
@@ -333,7 +330,7 @@ namespace Caddis
             return 1;
           }
         } else {
-          if ((global::Caddis.ExceptionInfo)(object)obj != null) {
+          if ((global::Caddis.ExceptionInfo)obj != null) {
             return -1;
           } else {
             return 0;

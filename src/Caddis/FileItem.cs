@@ -61,7 +61,6 @@ namespace Caddis
         if (this != null) {
           if (obj != null) {
             int num;
-            IComparer comparer = LanguagePrimitives.GenericComparer;
             string strA = this.itemName;
             string strB = obj.itemName;
             num = string.CompareOrdinal(strA, strB);
@@ -72,7 +71,6 @@ namespace Caddis
               if (num > 0) {
                 num2 = num;
               } else {
-                comparer = LanguagePrimitives.GenericComparer;
                 long num3 = this.itemSize;
                 long num4 = obj.itemSize;
                 num = ((num3 > num4) ? 1 : 0) - ((num3 < num4) ? 1 : 0);
@@ -82,7 +80,6 @@ namespace Caddis
                   if (num > 0) {
                     num2 = num;
                   } else {
-                    comparer = LanguagePrimitives.GenericComparer;
                     string strA2 = this.itemMime;
                     string strB2 = obj.itemMime;
                     num = string.CompareOrdinal(strA2, strB2);
@@ -92,7 +89,6 @@ namespace Caddis
                       if (num > 0) {
                         num2 = num;
                       } else {
-                        comparer = LanguagePrimitives.GenericComparer;
                         string strA3 = this.itemPath;
                         string strB3 = obj.itemPath;
                         num2 = string.CompareOrdinal(strA3, strB3);
@@ -118,10 +114,10 @@ namespace Caddis
         return this.CompareTo((global::Caddis.FileItem)obj);
       }
       public int CompareTo(object obj, IComparer comp) {
-        global::Caddis.FileItem a = (global::Caddis.FileItem)(object)obj;
+        global::Caddis.FileItem a = (global::Caddis.FileItem)obj;
         global::Caddis.FileItem b = this;
         if (b != null) {
-          if ((global::Caddis.FileItem)(object)obj != null) {
+          if ((global::Caddis.FileItem)obj != null) {
             int num;
             string strA = this.itemName;
             string strB = a.itemName;
@@ -165,7 +161,7 @@ namespace Caddis
             return 1;
           }
         } else {
-          if ((global::Caddis.FileItem)(object)obj != null) {
+          if ((global::Caddis.FileItem)obj != null) {
             return -1;
           } else {
             return 0;
@@ -177,7 +173,7 @@ namespace Caddis
           int num = 0;
           num = -1640531527 + ((this.itemPath?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
           num = -1640531527 + ((this.itemMime?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
-          num = -1640531527 + (((long)this.itemSize).GetHashCode() + ((num << 6) + (num >> 2)));
+          num = -1640531527 + (this.itemSize.GetHashCode() + ((num << 6) + (num >> 2)));
           num = -1640531527 + ((this.itemName?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
           return num;
         } else {

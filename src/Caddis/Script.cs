@@ -17,23 +17,20 @@ namespace Caddis
     {
       get
       {
-        FSharpOption<ScriptState.Context> value = ScriptState.current.Value;
-        FSharpOption<string> value2;
-        if (value != null)
+        FSharpOption<ScriptState.Context> current = ScriptState.current.Value;
+        FSharpOption<string> outDir;
+        if (current != null)
         {
-          FSharpOption<ScriptState.Context> context = value;
-          ScriptState.Context value_1 = context.Value;
-          value2 = FSharpOption<string>.Some(value_1.RunValue.outDir);
+          ScriptState.Context context = current.Value;
+          outDir = FSharpOption<string>.Some(context.RunValue.outDir);
         }
         else
         {
-          value2 = null;
+          outDir = null;
         }
-        FSharpOption<string> option = value2;
-        FSharpOption<string> option_1 = option;
-        if (option_1 != null)
+        if (outDir != null)
         {
-          return option_1.Value;
+          return outDir.Value;
         }
         else
         {
@@ -47,23 +44,20 @@ namespace Caddis
     {
       get
       {
-        FSharpOption<ScriptState.Context> value = ScriptState.current.Value;
-        FSharpOption<string> value2;
-        if (value != null)
+        FSharpOption<ScriptState.Context> current = ScriptState.current.Value;
+        FSharpOption<string> runId;
+        if (current != null)
         {
-          FSharpOption<ScriptState.Context> context = value;
-          ScriptState.Context value_1 = context.Value;
-          value2 = FSharpOption<string>.Some(value_1.RunValue.id);
+          ScriptState.Context context = current.Value;
+          runId = FSharpOption<string>.Some(context.RunValue.id);
         }
         else
         {
-          value2 = null;
+          runId = null;
         }
-        FSharpOption<string> option = value2;
-        FSharpOption<string> option_1 = option;
-        if (option_1 != null)
+        if (runId != null)
         {
-          return option_1.Value;
+          return runId.Value;
         }
         else
         {
@@ -78,9 +72,7 @@ namespace Caddis
       FSharpOption<ScriptState.Context> context = ScriptState.current.Value;
       if (context != null)
       {
-        FSharpOption<ScriptState.Context> value = context;
-        ScriptState.Context value_1 = value.Value;
-        return global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.UnboxGeneric<T>(value_1.UiInvoker.Invoke(new global::System.Func<object>(new global::Caddis.OnUiCallbacks.UiCallback<T>(f).Invoke)));
+        return global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.UnboxGeneric<T>(context.Value.UiInvoker.Invoke(new global::System.Func<object>(new global::Caddis.OnUiCallbacks.UiCallback<T>(f).Invoke)));
       }
       else
       {

@@ -40,35 +40,31 @@ namespace Caddis {
 
     /// <summary>Read settings, missing keys defaulted; write the defaults if no file exists. Any failure yields the defaults.</summary>
     public global::Caddis.CaddisSettings Load() {
-      global::Caddis.SettingsStore a = this;
       try {
-        if (File.Exists(a.settingsPath)) {
-          string text = File.ReadAllText(a.settingsPath);
-          return CaddisSettingsModule.ofJson(a.defaults, Json.parse(text));
+        if (File.Exists(this.settingsPath)) {
+          string text = File.ReadAllText(this.settingsPath);
+          return CaddisSettingsModule.ofJson(this.defaults, Json.parse(text));
         }
         else {
-          this.Save(a.defaults);
-          return a.defaults;
+          this.Save(this.defaults);
+          return this.defaults;
         }
       }
       catch (System.Exception) {
-        return a.defaults;
+        return this.defaults;
       }
     }
 
     /// <summary>Write settings with no BOM.</summary>
     public void Save(global::Caddis.CaddisSettings s) {
-      string folder = this.folder;
-      System.IO.Directory.CreateDirectory(folder);
-      string settingsPath = this.settingsPath;
+      System.IO.Directory.CreateDirectory(this.folder);
       string text = Json.toText(CaddisSettingsModule.toJson(s));
-      File.WriteAllText(settingsPath, text);
+      File.WriteAllText(this.settingsPath, text);
     }
 
     /// <summary>Write a new token and return it.</summary>
     public string NewToken() {
-      global::Caddis.SettingsStore a = this;
-      return a.writeToken(true);
+      return this.writeToken(true);
     }
 
     internal void restrictToUser(string path) {

@@ -28,8 +28,7 @@ namespace Caddis {
 			}
 			catch (Exception ex) {
 				Exception ex2 = ((ex is RuntimeWrappedException) ? ((RuntimeWrappedException)ex).WrappedException as Exception ?? ex : ex);
-				Exception ex3 = (Exception)ex2;
-				tcs.SetException(ex3);
+				tcs.SetException(ex2);
 			}
 		}
 

@@ -31,7 +31,7 @@ public static LegacyReferenceResolver referenceResolver
 {
     get
     {
-        return CaddisHandlers.hu.sx;
+        return NetFrameworkValues.referenceResolver;
     }
 }
 
@@ -40,7 +40,7 @@ internal static string FrameworkReferencePath
 {
     get
     {
-        return CaddisHandlers.hu.sy;
+        return NetFrameworkValues.frameworkReferencePath;
     }
 }
 

@@ -75,14 +75,14 @@ namespace Caddis
     }
     public int CompareTo(object obj, IComparer comp)
     {
-      var objTemp = (ExportSelection)obj;
-      if (objTemp == null)
+      var other = (ExportSelection)obj;
+      if (other == null)
         return 1;
       int tag = Tag;
-      int otherTag = objTemp.Tag;
+      int otherTag = other.Tag;
       if (tag != otherTag)
         return tag - otherTag;
-      if (this is ExportSelection.ObjectIds ids && objTemp is ExportSelection.ObjectIds otherIds)
+      if (this is ExportSelection.ObjectIds ids && other is ExportSelection.ObjectIds otherIds)
         return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, ids.item, otherIds.item);
       return 0;
     }
@@ -257,16 +257,16 @@ namespace Caddis
     }
     public int CompareTo(object obj, IComparer comp)
     {
-      var objTemp = (CommandRequest)obj;
-      if (objTemp == null)
+      var other = (CommandRequest)obj;
+      if (other == null)
         return 1;
-      int result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, macrosValue, objTemp.macrosValue);
+      int result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, macrosValue, other.macrosValue);
       if (result != 0)
         return result;
-      result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, selectValue, objTemp.selectValue);
+      result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, selectValue, other.selectValue);
       if (result != 0)
         return result;
-      return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, inputTimeoutValue, objTemp.inputTimeoutValue);
+      return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, inputTimeoutValue, other.inputTimeoutValue);
     }
 
     public int GetHashCode(IEqualityComparer comp)

@@ -75,14 +75,14 @@ namespace Caddis
     }
     public int CompareTo(object obj, IComparer comp)
     {
-      var objTemp = (ExportSelection)obj;
-      if (objTemp == null)
+      var other = (ExportSelection)obj;
+      if (other == null)
         return 1;
       int tag = Tag;
-      int otherTag = objTemp.Tag;
+      int otherTag = other.Tag;
       if (tag != otherTag)
         return tag - otherTag;
-      if (this is ExportSelection.ObjectIds ids && objTemp is ExportSelection.ObjectIds otherIds)
+      if (this is ExportSelection.ObjectIds ids && other is ExportSelection.ObjectIds otherIds)
         return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, ids.item, otherIds.item);
       return 0;
     }
@@ -222,26 +222,26 @@ namespace Caddis
     IEquatable<CommandRequest>, IStructuralEquatable, IComparable<CommandRequest>, IComparable, IStructuralComparable
   {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    internal string[] macroNames;
+    internal string[] macrosValue;
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    internal FSharpOption<string[]> selectNames;
+    internal FSharpOption<string[]> selectValue;
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     internal FSharpOption<System.TimeSpan> inputTimeoutValue;
 
     [CompilationMapping(SourceConstructFlags.Field, 0)]
     [DebuggerNonUserCode]
-    public string[] macros => macroNames;
+    public string[] macros => macrosValue;
     [CompilationMapping(SourceConstructFlags.Field, 1)]
     [DebuggerNonUserCode]
-    public FSharpOption<string[]> select => selectNames;
+    public FSharpOption<string[]> select => selectValue;
     [CompilationMapping(SourceConstructFlags.Field, 2)]
     [DebuggerNonUserCode]
     public FSharpOption<System.TimeSpan> inputTimeout => inputTimeoutValue;
     [DynamicDependency(DynamicallyAccessedMemberTypes.PublicFields | DynamicallyAccessedMemberTypes.NonPublicFields | DynamicallyAccessedMemberTypes.PublicProperties | DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(CommandRequest))]
     public CommandRequest(string[] macros, FSharpOption<string[]> select, FSharpOption<TimeSpan> inputTimeout)
     {
-      this.macroNames = macros;
-      this.selectNames = select;
+      this.macrosValue = macros;
+      this.selectValue = select;
       this.inputTimeoutValue = inputTimeout;
     }
     public override string ToString() => ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<CommandRequest, string>>(new PrintfFormat<FSharpFunc<CommandRequest, string>, Unit, string, string, CommandRequest>("%+A")).Invoke(this);
@@ -257,24 +257,24 @@ namespace Caddis
     }
     public int CompareTo(object obj, IComparer comp)
     {
-      var objTemp = (CommandRequest)obj;
-      if (objTemp == null)
+      var other = (CommandRequest)obj;
+      if (other == null)
         return 1;
-      int result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, macroNames, objTemp.macroNames);
+      int result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, macrosValue, other.macrosValue);
       if (result != 0)
         return result;
-      result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, selectNames, objTemp.selectNames);
+      result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, selectValue, other.selectValue);
       if (result != 0)
         return result;
-      return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, inputTimeoutValue, objTemp.inputTimeoutValue);
+      return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, inputTimeoutValue, other.inputTimeoutValue);
     }
 
     public int GetHashCode(IEqualityComparer comp)
     {
       int hash = 0;
       hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, inputTimeoutValue) + ((hash << 6) + (hash >> 2)));
-      hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, selectNames) + ((hash << 6) + (hash >> 2)));
-      hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, macroNames) + ((hash << 6) + (hash >> 2)));
+      hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, selectValue) + ((hash << 6) + (hash >> 2)));
+      hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, macrosValue) + ((hash << 6) + (hash >> 2)));
       return hash;
     }
 
@@ -286,8 +286,8 @@ namespace Caddis
     public bool Equals(CommandRequest obj, IEqualityComparer comp)
     {
       return obj != null
-        && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, macroNames, obj.macroNames)
-        && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, selectNames, obj.selectNames)
+        && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, macrosValue, obj.macrosValue)
+        && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, selectValue, obj.selectValue)
         && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, inputTimeoutValue, obj.inputTimeoutValue);
     }
 
@@ -299,8 +299,8 @@ namespace Caddis
     public bool Equals(CommandRequest obj)
     {
       return obj != null
-        && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(macroNames, obj.macroNames)
-        && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(selectNames, obj.selectNames)
+        && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(macrosValue, obj.macrosValue)
+        && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(selectValue, obj.selectValue)
         && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(inputTimeoutValue, obj.inputTimeoutValue);
     }
 

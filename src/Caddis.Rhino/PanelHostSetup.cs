@@ -39,7 +39,7 @@ namespace Caddis.Rhino
       PanelServices.ScriptPathPicker.Shared,
       FSharpOption<FSharpFunc<Unit, string>>.None,
       PanelServices.NoOpAction.Shared,
-      PanelServices.PalettePovider.Shared,
+      PanelServices.PaletteProvider.Shared,
       PanelServices.ThemeSubscriber.Shared
     );
   }

@@ -170,13 +170,13 @@ internal static partial class PanelServices
     }
 
     [Serializable]
-    internal sealed class PalettePovider : FSharpFunc<Unit, PanelPalette>
+    internal sealed class PaletteProvider : FSharpFunc<Unit, PanelPalette>
     {
-        internal PalettePovider() { }
+        internal PaletteProvider() { }
 
         public override PanelPalette Invoke(Unit _) => PanelTheme.palette();
 
-        internal static readonly PalettePovider Shared = new PalettePovider();
+        internal static readonly PaletteProvider Shared = new PaletteProvider();
     }
 
     [Serializable]

@@ -17,45 +17,6 @@ using Caddis;
 namespace Caddis.Rhino
 {
     [Serializable]
-    public class RunBorderConduit : global::Rhino.Display.DisplayConduit
-    {
-        internal static System.Drawing.Color color;
-        internal static double thickness;
-        internal static System.Reflection.FieldInfo pointerField;
-        internal static int StaticInitLevel;
-
-        protected override void DrawForeground(global::Rhino.Display.DrawEventArgs e)
-        {
-            bool isScreenView = !e.Display.IsInViewCapture && !e.Display.IsPrinting && e.Viewport.ViewportType != global::Rhino.Display.ViewportType.DetailViewport && isOnScreen(e);
-            if (isScreenView)
-            {
-                ConduitHolder.DrawBorder(e, null);
-            }
-        }
-
-        internal static bool isOnScreen(global::Rhino.Display.DrawEventArgs e)
-        {
-            var view = e.Viewport.ParentView;
-            if ((view == null)){
-                return false;
-            }
-            
-            try
-            {
-                if ((RunBorderConduit.pointerField == null))
-                {
-                    return true;
-                }
-                return ((IntPtr)RunBorderConduit.pointerField.GetValue(e.Display)) == ((IntPtr)RunBorderConduit.pointerField.GetValue(view.DisplayPipeline));
-            }
-            catch (Exception exception)
-            {
-                return true;
-            }
-        }
-    }
-
-    [Serializable]
     public partial class RhinoHost : ICaddisHost
     {
         internal string[] references;

@@ -10,7 +10,7 @@ using Rhino.DocObjects;
 using Rhino.DocObjects.Tables;
 
 namespace Caddis.Rhino {
-    internal static partial class RhinoDocHelpers
+    internal static class RhinoDocHelpers
     {
         internal static JsonNode BuildDocumentSummary(global::Rhino.RhinoDoc doc, global::Microsoft.FSharp.Core.Unit unitVar0) {
             global::System.String[] layers;
@@ -88,29 +88,9 @@ namespace Caddis.Rhino {
         }
 
         internal static global::System.String[] GetChangedIds(global::Caddis.Rhino.RhinoHost @this, global::Rhino.RhinoDoc doc, global::System.Boolean wasAdded, global::System.Boolean stillExists) {
-            GuidLabelConverter label = GuidLabelConverter.Instance;
+            GuidTextConverter label = GuidTextConverter.Instance;
             global::System.Collections.Generic.List<global::System.Guid> touched = @this.touchedObjects;
             return ArrayModule.OfSeq<global::System.String>(SeqModule.Map<global::System.Guid, global::System.String>(label, SeqModule.Filter<global::System.Guid>(new ChangeFilter(doc, wasAdded, stillExists, @this), touched)));
-        }
-
-        [global::System.Serializable]
-        internal sealed class NonEmptyStringPredicate : FSharpFunc<global::System.String, bool> {
-            [global::System.Diagnostics.DebuggerNonUserCode]
-            internal NonEmptyStringPredicate() {}
-            public override bool Invoke(global::System.String x) {
-                return !string.IsNullOrEmpty(x);
-            }
-            internal static readonly NonEmptyStringPredicate Instance = new NonEmptyStringPredicate();
-        }
-
-        [global::System.Serializable]
-        internal sealed class NonEmptyStringTest : FSharpFunc<global::System.String, bool> {
-            [global::System.Diagnostics.DebuggerNonUserCode]
-            internal NonEmptyStringTest() {}
-            public override bool Invoke(global::System.String x) {
-                return !string.IsNullOrEmpty(x);
-            }
-            internal static readonly NonEmptyStringTest Instance = new NonEmptyStringTest();
         }
 
         [global::System.Serializable]
@@ -232,6 +212,18 @@ namespace Caddis.Rhino {
                 return new global::System.EventHandler<global::Rhino.Commands.CommandEventArgs>(new CommandEventRelay(callback).Invoke);
             }
             internal static readonly CommandEventHandlerFactory Instance = new CommandEventHandlerFactory();
+        }
+
+        /// Notes the name and result of each command that ends while commands of a run are running.
+        [global::System.Serializable]
+        internal sealed class EndedCommandRecorder : FSharpFunc<global::Rhino.Commands.CommandEventArgs, Unit> {
+            public global::Caddis.Rhino.RhinoHost @this;
+            public override Unit Invoke(global::Rhino.Commands.CommandEventArgs e) {
+                if (this.@this.commandRunActive) {
+                    this.@this.endedCommands.Add(new Tuple<string, string>(e.CommandEnglishName, e.CommandResult.ToString()));
+                }
+                return null;
+            }
         }
 
         [global::System.Serializable]
@@ -583,16 +575,6 @@ namespace Caddis.Rhino {
         }
 
         [global::System.Serializable]
-        internal sealed class ObjectIdSelector : FSharpFunc<global::Rhino.DocObjects.RhinoObject, global::System.Guid> {
-            [global::System.Diagnostics.DebuggerNonUserCode]
-            internal ObjectIdSelector() {}
-            public override global::System.Guid Invoke(global::Rhino.DocObjects.RhinoObject obj) {
-                return obj.Id;
-            }
-            internal static readonly ObjectIdSelector Instance = new ObjectIdSelector();
-        }
-
-        [global::System.Serializable]
         internal sealed class ObjectSelectPredicate : FSharpFunc<global::System.Guid, bool> {
             public global::Rhino.RhinoDoc doc;
             [global::System.Diagnostics.DebuggerNonUserCode]
@@ -602,16 +584,6 @@ namespace Caddis.Rhino {
             public override bool Invoke(global::System.Guid id) {
                 return this.doc.Objects.Select(id, true, true);
             }
-        }
-
-        [global::System.Serializable]
-        internal sealed class ObjectIdExtractor : FSharpFunc<global::Rhino.DocObjects.RhinoObject, global::System.Guid> {
-            [global::System.Diagnostics.DebuggerNonUserCode]
-            internal ObjectIdExtractor() {}
-            public override global::System.Guid Invoke(global::Rhino.DocObjects.RhinoObject obj) {
-                return obj.Id;
-            }
-            internal static readonly ObjectIdExtractor Instance = new ObjectIdExtractor();
         }
 
         [global::System.Serializable]
@@ -803,9 +775,12 @@ namespace Caddis.Rhino {
         }
 
         [global::System.Serializable]
-        internal sealed partial class GuidTextConverter : FSharpFunc<global::System.Guid, string> {
+        internal sealed class GuidTextConverter : FSharpFunc<global::System.Guid, string> {
             [global::System.Diagnostics.DebuggerNonUserCode]
             internal GuidTextConverter() {}
+            public override string Invoke(global::System.Guid id) {
+                return id.ToString();
+            }
             internal static readonly GuidTextConverter Instance = new GuidTextConverter();
         }
 
@@ -835,26 +810,25 @@ namespace Caddis.Rhino {
         }
 
         [global::System.Serializable]
-        internal sealed partial class ChangeFilter : FSharpFunc<global::System.Guid, bool> {
+        internal sealed class ChangeFilter : FSharpFunc<global::System.Guid, bool> {
             [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
             public global::Rhino.RhinoDoc doc;
             public bool wasAdded;
             public bool stillExists;
             [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
             public global::Caddis.Rhino.RhinoHost @this;
+            internal ChangeFilter(global::Rhino.RhinoDoc doc, bool wasAdded, bool stillExists, global::Caddis.Rhino.RhinoHost @this) {
+                this.doc = doc;
+                this.wasAdded = wasAdded;
+                this.stillExists = stillExists;
+                this.@this = @this;
+            }
             public override bool Invoke(global::System.Guid id) {
                 if (this.@this.addedFirst[id] == this.wasAdded) {
                     return RhinoDocHelpers.ObjectExists(this.doc, id) == this.stillExists;
                 }
                 return false;
             }
-        }
-
-        [global::System.Serializable]
-        internal sealed partial class GuidLabelConverter : FSharpFunc<global::System.Guid, string> {
-            [global::System.Diagnostics.DebuggerNonUserCode]
-            internal GuidLabelConverter() {}
-            internal static readonly GuidLabelConverter Instance = new GuidLabelConverter();
         }
 
         [global::System.Serializable]
@@ -907,7 +881,7 @@ namespace Caddis.Rhino {
             }
             public override Unit Invoke(Unit unitVar0) {
                 this.Host.stopWatchingScript.Invoke((Unit)null);
-                this.Host.stopWatchingScript = IdleStopAction.Instance;
+                this.Host.stopWatchingScript = NoOpAction.Instance;
                 foreach (string note in this.Host.scriptNotes) {
                     this.run.AddNote(note);
                 }
@@ -932,16 +906,6 @@ namespace Caddis.Rhino {
                 global::Caddis.Rhino.RunBorder.show(false);
                 return null;
             }
-        }
-
-        [global::System.Serializable]
-        internal sealed class IdleStopAction : FSharpFunc<Unit, Unit> {
-            [global::System.Diagnostics.DebuggerNonUserCode]
-            internal IdleStopAction() {}
-            public override Unit Invoke(Unit unitVar0) {
-                return null;
-            }
-            internal static readonly IdleStopAction Instance = new IdleStopAction();
         }
 
         [global::System.Serializable]

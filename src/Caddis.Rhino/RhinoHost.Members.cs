@@ -28,7 +28,7 @@ namespace Caddis.Rhino
             this.addedFirst = new Dictionary<Guid, bool>();
             this.scriptCommands = new Stack<bool>();
             this.scriptNotes = new List<string>();
-            this.stopWatchingScript = RhinoDocHelpers.IdleStopAction.Instance;
+            this.stopWatchingScript = RhinoDocHelpers.NoOpAction.Instance;
             subscribe(RhinoDocHelpers.UndoRedoSubscriber.Instance, RhinoDocHelpers.UndoRedoUnsubscriber.Instance, RhinoDocHelpers.UndoRedoHandlerFactory.Instance, new RhinoDocHelpers.UndoRecordTracker { @this = this });
             subscribe(RhinoDocHelpers.EndCommandSubscriber.Instance, RhinoDocHelpers.EndCommandUnsubscriber.Instance, RhinoDocHelpers.CommandEventHandlerFactory.Instance, new RhinoDocHelpers.EndedCommandRecorder { @this = this });
             subscribe(RhinoDocHelpers.RhinoObjectAddSubscriber.Instance, RhinoDocHelpers.RhinoObjectAddUnsubscriber.Instance, RhinoDocHelpers.RhinoObjectEventHandlerFactory.Instance, new RhinoDocHelpers.ObjectTouchHandler { @this = this });
@@ -143,7 +143,7 @@ namespace Caddis.Rhino
             Guid[] selectedAfter = RhinoDocHelpers.GetSelectedIds(doc, null);
             FSharpOption<string[]> selected = selectedAfter.OrderBy(id => id).SequenceEqual(selectedBefore.OrderBy(id => id))
                 ? null
-                : FSharpOption<string[]>.Some(ArrayModule.Map(RhinoDocHelpers.GuidLabelConverter.Instance, selectedAfter));
+                : FSharpOption<string[]>.Some(ArrayModule.Map(RhinoDocHelpers.GuidTextConverter.Instance, selectedAfter));
             run.Commands = FSharpOption<CommandReport>.Some(new CommandReport(
                 ListModule.OfSeq(steps),
                 ListModule.OfSeq(request.macros.Skip(steps.Count)),

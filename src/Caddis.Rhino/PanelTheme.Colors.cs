@@ -13,13 +13,5 @@ namespace Caddis.Rhino
         new Tuple<string, Eto.Drawing.Color>("Background", ThemeSettings.Content.Background),
         new Tuple<string, Eto.Drawing.Color>("Foreground", ThemeSettings.Content.Foreground)
       });
-
-    internal sealed partial class ThemeChangeSubscription
-    {
-      internal ThemeChangeSubscription(EventHandler handler)
-      {
-        this.handler = handler;
-      }
-    }
   }
 }

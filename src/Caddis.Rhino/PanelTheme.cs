@@ -34,9 +34,14 @@ namespace Caddis.Rhino
       return new ThemeChangeSubscription(handler);
     }
 
-    internal sealed partial class ThemeChangeSubscription : IDisposable
+    internal sealed class ThemeChangeSubscription : IDisposable
     {
       public EventHandler handler;
+
+      internal ThemeChangeSubscription(EventHandler handler)
+      {
+        this.handler = handler;
+      }
 
       void IDisposable.Dispose() =>
         ThemeSettings.ThemeChanged -= handler;

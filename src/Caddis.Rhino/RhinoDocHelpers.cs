@@ -249,10 +249,10 @@ namespace Caddis.Rhino {
         }
 
         [global::System.Serializable]
-        internal sealed class RhinoObjectEventWrapper {
+        internal sealed class RhinoObjectAddEventRelay {
             [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
             public FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>> callback;
-            public RhinoObjectEventWrapper(FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>> callback) {
+            public RhinoObjectAddEventRelay(FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>> callback) {
                 this.callback = callback;
             }
             internal void Invoke(object delegateArg0, global::Rhino.DocObjects.RhinoObjectEventArgs delegateArg1) {
@@ -261,17 +261,17 @@ namespace Caddis.Rhino {
         }
 
         [global::System.Serializable]
-        internal sealed class RhinoObjectEventHandlerFactory : FSharpFunc<FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>>, global::System.EventHandler<global::Rhino.DocObjects.RhinoObjectEventArgs>> {
+        internal sealed class RhinoObjectAddHandlerFactory : FSharpFunc<FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>>, global::System.EventHandler<global::Rhino.DocObjects.RhinoObjectEventArgs>> {
             [global::System.Diagnostics.DebuggerNonUserCode]
-            internal RhinoObjectEventHandlerFactory() {}
+            internal RhinoObjectAddHandlerFactory() {}
             public override global::System.EventHandler<global::Rhino.DocObjects.RhinoObjectEventArgs> Invoke(FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>> callback) {
-                return new global::System.EventHandler<global::Rhino.DocObjects.RhinoObjectEventArgs>(new RhinoObjectEventWrapper(callback).Invoke);
+                return new global::System.EventHandler<global::Rhino.DocObjects.RhinoObjectEventArgs>(new RhinoObjectAddEventRelay(callback).Invoke);
             }
-            internal static readonly RhinoObjectEventHandlerFactory Instance = new RhinoObjectEventHandlerFactory();
+            internal static readonly RhinoObjectAddHandlerFactory Instance = new RhinoObjectAddHandlerFactory();
         }
 
         [global::System.Serializable]
-        internal sealed class ObjectTouchHandler : FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit> {
+        internal sealed class ObjectAddedHandler : FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit> {
             [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
             public global::Caddis.Rhino.RhinoHost @this;
             public override Unit Invoke(global::Rhino.DocObjects.RhinoObjectEventArgs e) {
@@ -304,10 +304,10 @@ namespace Caddis.Rhino {
         }
 
         [global::System.Serializable]
-        internal sealed class RhinoObjectEventRelay {
+        internal sealed class RhinoObjectDeleteEventRelay {
             [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
             public FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>> callback;
-            public RhinoObjectEventRelay(FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>> callback) {
+            public RhinoObjectDeleteEventRelay(FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>> callback) {
                 this.callback = callback;
             }
             internal void Invoke(object delegateArg0, global::Rhino.DocObjects.RhinoObjectEventArgs delegateArg1) {
@@ -316,17 +316,17 @@ namespace Caddis.Rhino {
         }
 
         [global::System.Serializable]
-        internal sealed class RhinoObjectEventRelayFactory : FSharpFunc<FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>>, global::System.EventHandler<global::Rhino.DocObjects.RhinoObjectEventArgs>> {
+        internal sealed class RhinoObjectDeleteHandlerFactory : FSharpFunc<FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>>, global::System.EventHandler<global::Rhino.DocObjects.RhinoObjectEventArgs>> {
             [global::System.Diagnostics.DebuggerNonUserCode]
-            internal RhinoObjectEventRelayFactory() {}
+            internal RhinoObjectDeleteHandlerFactory() {}
             public override global::System.EventHandler<global::Rhino.DocObjects.RhinoObjectEventArgs> Invoke(FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>> callback) {
-                return new global::System.EventHandler<global::Rhino.DocObjects.RhinoObjectEventArgs>(new RhinoObjectEventRelay(callback).Invoke);
+                return new global::System.EventHandler<global::Rhino.DocObjects.RhinoObjectEventArgs>(new RhinoObjectDeleteEventRelay(callback).Invoke);
             }
-            internal static readonly RhinoObjectEventRelayFactory Instance = new RhinoObjectEventRelayFactory();
+            internal static readonly RhinoObjectDeleteHandlerFactory Instance = new RhinoObjectDeleteHandlerFactory();
         }
 
         [global::System.Serializable]
-        internal sealed class ObjectUntouchHandler : FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit> {
+        internal sealed class ObjectDeletedHandler : FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit> {
             [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
             public global::Caddis.Rhino.RhinoHost @this;
             public override Unit Invoke(global::Rhino.DocObjects.RhinoObjectEventArgs e) {

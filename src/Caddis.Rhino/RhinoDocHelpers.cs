@@ -26,7 +26,7 @@ namespace Caddis.Rhino {
                 FSharpList<Tuple<string, JsonNode>>.Cons(new Tuple<string, JsonNode>("selectedObjectCount", JsonValue.Create(SeqModule.Length<global::Rhino.DocObjects.RhinoObject>(doc.Objects.GetSelectedObjects(false, false)))),
                 FSharpList<Tuple<string, JsonNode>>.Cons(new Tuple<string, JsonNode>("currentLayer", global::Caddis.Json.ofString(doc.Layers.CurrentLayer.FullPath)),
                 FSharpList<Tuple<string, JsonNode>>.Cons(new Tuple<string, JsonNode>("layerCount", JsonValue.Create(layers.Length)),
-                FSharpList<Tuple<string, JsonNode>>.Cons(new Tuple<string, JsonNode>("layers", (JsonNode)global::Caddis.Json.ofStrings((IEnumerable<string>)ArrayModule.Truncate<string>(100, layers))),
+                FSharpList<Tuple<string, JsonNode>>.Cons(new Tuple<string, JsonNode>("layers", global::Caddis.Json.ofStrings(ArrayModule.Truncate<string>(100, layers))),
                 FSharpList<Tuple<string, JsonNode>>.Empty)))))))))));
         }
 
@@ -34,7 +34,7 @@ namespace Caddis.Rhino {
             @this.uiCallDepth = @this.uiCallDepth + 1;
             T result;
             try {
-                result = f.Invoke((global::Microsoft.FSharp.Core.Unit)null);
+                result = f.Invoke(null);
             }
             finally {
                 @this.uiCallDepth = @this.uiCallDepth - 1;
@@ -63,7 +63,7 @@ namespace Caddis.Rhino {
                 undone = undone + 1;
             }
             if (undone > 0) {
-                run.UndoSerial = (global::Microsoft.FSharp.Core.FSharpOption<global::System.UInt32>)null;
+                run.UndoSerial = null;
             }
             if (undone == run.UndoSteps) {
                 return FSharpResult<string, string>.NewOk("Undid run '" + run.Id + "'.");
@@ -880,7 +880,7 @@ namespace Caddis.Rhino {
                 this.run = run;
             }
             public override Unit Invoke(Unit unitVar0) {
-                this.Host.stopWatchingScript.Invoke((Unit)null);
+                this.Host.stopWatchingScript.Invoke(null);
                 this.Host.stopWatchingScript = NoOpAction.Instance;
                 foreach (string note in this.Host.scriptNotes) {
                     this.run.AddNote(note);
@@ -896,7 +896,7 @@ namespace Caddis.Rhino {
                         runDoc.EndUndoRecord(serial);
                     }
                     if (!this.Host.docChanged) {
-                        this.run.UndoSerial = (FSharpOption<global::System.UInt32>)null;
+                        this.run.UndoSerial = null;
                     }
                 }
                 global::Rhino.RhinoDoc activeDoc = global::Rhino.RhinoDoc.ActiveDoc;

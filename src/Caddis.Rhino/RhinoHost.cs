@@ -98,7 +98,7 @@ namespace Caddis.Rhino
         {
             this.flushEcho(true);
             this.onUi(new RhinoDocHelpers.RunEndAction(this, run));
-            return FSharpResult<Unit, string>.NewOk((Unit)null);
+            return FSharpResult<Unit, string>.NewOk(null);
         }
 
         void ICaddisHost.Log(string msg)
@@ -295,7 +295,7 @@ namespace Caddis.Rhino
         internal FSharpOption<RunOutcome> macroFailure(Run run, bool ran, bool inDialog, CommandStep step)
         {
             {
-                FSharpOption<Tuple<string, string>> failed = ListModule.TryFind<Tuple<string, string>>((FSharpFunc<Tuple<string, string>, bool>)RhinoDocHelpers.IsFailedResultPredicate.Instance, step.commands);
+                FSharpOption<Tuple<string, string>> failed = ListModule.TryFind<Tuple<string, string>>(RhinoDocHelpers.IsFailedResultPredicate.Instance, step.commands);
                 if ((failed == null))
                 {
                     if ((step.commands.TailOrNull == null))

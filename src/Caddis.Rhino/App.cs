@@ -20,7 +20,6 @@ public static partial class App
     public static string info(CaddisServer s)
     {
         var lines = new List<string>();
-        string line = Environment.NewLine;
 
         if (s.IsRunning)
         {
@@ -35,7 +34,7 @@ public static partial class App
             "F# session: " + FsiStateModule.toString(s.Service.Fsi.State) + ", runs on: " + (s.Service.Fsi.Mode.IsUiThread ? "ui" : "background") + " thread");
         lines.Add("Token file: " + s.TokenPath);
 
-        return string.Join(line, lines);
+        return string.Join(Environment.NewLine, lines);
     }
 
     public static void start() => withServer(FuncConvert.FromFunc<CaddisServer, Unit>(s =>
@@ -142,7 +141,7 @@ public static partial class App
 
     public static void newToken() => withServer(FuncConvert.FromFunc<CaddisServer, Unit>(s =>
     {
-        var token = s.NewToken();
+        s.NewToken();
         RhinoLog.writeLine("Caddis: created a new token, the old one does not work anymore. Update your MCP client config.");
 
         return null;

@@ -174,7 +174,7 @@ namespace Caddis.Rhino
         {
             if ((!this.wasCapturing))
             {
-                string[] kept = RhinoApp.CapturedCommandWindowStrings(true);
+                RhinoApp.CapturedCommandWindowStrings(true);
                 RhinoApp.CommandWindowCaptureEnabled = false;
             }
         }
@@ -286,9 +286,8 @@ namespace Caddis.Rhino
 
         internal string dialogNote(CommandStep step)
         {
-            string _main = step.macro;
             FSharpOption<Tuple<string, string>> first = ListModule.TryHead<Tuple<string, string>>(step.commands);
-            string name = (first != null) ? first.Value.Item1 : _main;
+            string name = (first != null) ? first.Value.Item1 : step.macro;
             return name + " showed a dialog or another window, which Caddis can't close, and waited until someone closed it in Rhino. Use the scripted version of the command with '-' if there is one, e.g. '-_" + name + "'.";
         }
 

@@ -35,8 +35,7 @@ namespace Caddis.Rhino
             public override bool Invoke(string s)
             {
                 System.Guid g;
-                bool parsed = System.Guid.TryParse(s, out g);
-                return parsed;
+                return System.Guid.TryParse(s, out g);
             }
 
             internal static readonly RhinoInfo.GuidValidator Instance = new RhinoInfo.GuidValidator();

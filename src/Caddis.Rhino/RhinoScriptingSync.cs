@@ -30,8 +30,7 @@ public static class RhinoScriptingSync
                 Type t = a.GetType("Rhino.Scripting.RhinoSync") ?? a.GetType("Rhino.RhinoSync");
                 if ( t is not null)
                 {
-                    Type sync = t;
-                    System.Reflection.PropertyInfo p = sync.GetProperty("SyncContext", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public);
+                    System.Reflection.PropertyInfo p = t.GetProperty("SyncContext", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public);
                     if (p is not null) 
                         p.SetValue(null, ctx);
                 }

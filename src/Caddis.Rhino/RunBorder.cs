@@ -50,8 +50,6 @@ namespace Caddis.Rhino
     {
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         internal static readonly System.Lazy<Caddis.Rhino.RunBorderConduit> ConduitLazy;
-        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-        internal static int StateCounter;
 
         static ConduitHolder()
         {

@@ -5,6 +5,4 @@ namespace Caddis.Rhino;
 internal static class ServerHolder
 {
     internal static FSharpOption<CaddisServer> Server = null;
-
-    internal static int StateVersion;
 }

@@ -6,11 +6,11 @@ using Rhino;
 
 namespace Caddis.Rhino;
 
-/// <summary>
-/// Running server instance, if any.
-/// </summary>
 public static partial class App
 {
+    /// <summary>
+    /// Running server instance, if any.
+    /// </summary>
     public static FSharpOption<CaddisServer> server
     {
         get => ServerHolder.Server;

@@ -17,45 +17,6 @@ using Caddis;
 namespace Caddis.Rhino
 {
     [Serializable]
-    public class RunBorderConduit : global::Rhino.Display.DisplayConduit
-    {
-        internal static System.Drawing.Color color;
-        internal static double thickness;
-        internal static System.Reflection.FieldInfo pointerField;
-        internal static int StaticInitLevel;
-
-        protected override void DrawForeground(global::Rhino.Display.DrawEventArgs e)
-        {
-            bool isScreenView = !e.Display.IsInViewCapture && !e.Display.IsPrinting && e.Viewport.ViewportType != global::Rhino.Display.ViewportType.DetailViewport && isOnScreen(e);
-            if (isScreenView)
-            {
-                ConduitHolder.DrawBorder(e, null);
-            }
-        }
-
-        internal static bool isOnScreen(global::Rhino.Display.DrawEventArgs e)
-        {
-            var view = e.Viewport.ParentView;
-            if ((view == null)){
-                return false;
-            }
-            
-            try
-            {
-                if ((RunBorderConduit.pointerField == null))
-                {
-                    return true;
-                }
-                return ((IntPtr)RunBorderConduit.pointerField.GetValue(e.Display)) == ((IntPtr)RunBorderConduit.pointerField.GetValue(view.DisplayPipeline));
-            }
-            catch (Exception exception)
-            {
-                return true;
-            }
-        }
-    }
-
-    [Serializable]
     public partial class RhinoHost : ICaddisHost
     {
         internal string[] references;
@@ -137,7 +98,7 @@ namespace Caddis.Rhino
         {
             this.flushEcho(true);
             this.onUi(new RhinoDocHelpers.RunEndAction(this, run));
-            return FSharpResult<Unit, string>.NewOk((Unit)null);
+            return FSharpResult<Unit, string>.NewOk(null);
         }
 
         void ICaddisHost.Log(string msg)
@@ -213,7 +174,7 @@ namespace Caddis.Rhino
         {
             if ((!this.wasCapturing))
             {
-                string[] kept = RhinoApp.CapturedCommandWindowStrings(true);
+                RhinoApp.CapturedCommandWindowStrings(true);
                 RhinoApp.CommandWindowCaptureEnabled = false;
             }
         }
@@ -325,16 +286,15 @@ namespace Caddis.Rhino
 
         internal string dialogNote(CommandStep step)
         {
-            string _main = step.macro;
             FSharpOption<Tuple<string, string>> first = ListModule.TryHead<Tuple<string, string>>(step.commands);
-            string name = (first != null) ? first.Value.Item1 : _main;
+            string name = (first != null) ? first.Value.Item1 : step.macro;
             return name + " showed a dialog or another window, which Caddis can't close, and waited until someone closed it in Rhino. Use the scripted version of the command with '-' if there is one, e.g. '-_" + name + "'.";
         }
 
         internal FSharpOption<RunOutcome> macroFailure(Run run, bool ran, bool inDialog, CommandStep step)
         {
             {
-                FSharpOption<Tuple<string, string>> failed = ListModule.TryFind<Tuple<string, string>>((FSharpFunc<Tuple<string, string>, bool>)RhinoDocHelpers.IsFailedResultPredicate.Instance, step.commands);
+                FSharpOption<Tuple<string, string>> failed = ListModule.TryFind<Tuple<string, string>>(RhinoDocHelpers.IsFailedResultPredicate.Instance, step.commands);
                 if ((failed == null))
                 {
                     if ((step.commands.TailOrNull == null))

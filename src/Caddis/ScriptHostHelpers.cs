@@ -9,15 +9,6 @@ namespace Caddis;
 
 internal static partial class ScriptHostHelpers
 {
-  [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-  internal static readonly global::System.Collections.Generic.List<global::FSharp.Compiler.Interactive.Shell.FsiEvaluationSession> ActiveSessions;
-
-  [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-  internal static readonly global::System.ResolveEventHandler AssemblyResolver;
-
-  [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-  internal static int PendingCount;
-
   internal static global::Caddis.RunOutcome WithDiagnostics(global::Caddis.Diagnostic[] diags, global::Caddis.RunOutcome o) { return new Caddis.RunOutcome(o.StatusValue, o.ValuePair, diags, o.FailureInfo, o.MessageText); }
 
   [global::System.Serializable]
@@ -34,41 +25,12 @@ internal static partial class ScriptHostHelpers
   }
 
   [global::System.Serializable]
-  internal sealed class CharLetterOrDigitPredicate : global::Microsoft.FSharp.Core.FSharpFunc<char, bool>
-  {
-    [global::System.Diagnostics.DebuggerNonUserCode()]
-    internal CharLetterOrDigitPredicate() { }
-
-    public override bool Invoke(char c)
-    {
-      return char.IsLetterOrDigit(c);
-    }
-
-    internal static readonly global::Caddis.ScriptHostHelpers.CharLetterOrDigitPredicate Instance = new global::Caddis.ScriptHostHelpers.CharLetterOrDigitPredicate();
-  }
-
-  [global::System.Serializable]
   internal sealed partial class CancelSourceFunc : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Core.Unit>
   {
     public global::System.Threading.CancellationTokenSource Source;
 
     [global::System.Diagnostics.DebuggerNonUserCode()]
     internal CancelSourceFunc(global::System.Threading.CancellationTokenSource source) { this.Source = source; }
-  }
-
-  [global::System.Serializable]
-  [global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Auto, CharSet = global::System.Runtime.InteropServices.CharSet.Auto)]
-  [global::System.Runtime.CompilerServices.SpecialName]
-  [CompilationMapping(SourceConstructFlags.Closure)]
-  internal static class TaskFaultObserver
-  {
-    internal static void Invoke(global::System.Threading.Tasks.Task t)
-    {
-      if (t.IsFaulted)
-      {
-        _ = t.Exception;
-      }
-    }
   }
 
   [global::System.Serializable]

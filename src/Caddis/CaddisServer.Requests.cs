@@ -62,7 +62,7 @@ public partial class CaddisServer {
   }
 
   internal static JsonNode error(string message) =>
-    Json.ObjectFromProperties(ListModule.OfArray(new[] { new Tuple<string, JsonNode>("error", Json.ofString(message)) }));
+    Json.obj(ListModule.OfArray(new[] { new Tuple<string, JsonNode>("error", Json.ofString(message)) }));
 
   internal void serve(HttpListener l) {
     while (true) {

@@ -59,7 +59,7 @@ public partial class CaddisServer : IDisposable {
 
   internal FSharpList<Tuple<string, JsonNode>> serverInfo() =>
     ListModule.OfArray(new[] {
-      new Tuple<string, JsonNode>("server", Json.ObjectFromProperties(ListModule.OfArray(new[] {
+      new Tuple<string, JsonNode>("server", Json.obj(ListModule.OfArray(new[] {
         new Tuple<string, JsonNode>("running", JsonValue.Create(listener != null)),
         new Tuple<string, JsonNode>("url", Json.ofString(url())),
         new Tuple<string, JsonNode>("mcpUrl", Json.ofString(url() + "/mcp")),
@@ -92,7 +92,7 @@ public partial class CaddisServer : IDisposable {
           File.Delete(file);
         }
       }
-      JsonObject info = Json.ObjectFromProperties(ListModule.OfArray(new[] {
+      JsonObject info = Json.obj(ListModule.OfArray(new[] {
         new Tuple<string, JsonNode>("pid", JsonValue.Create(Environment.ProcessId)),
         new Tuple<string, JsonNode>("port", JsonValue.Create(port)),
         new Tuple<string, JsonNode>("url", Json.ofString(url())),

@@ -342,14 +342,14 @@ namespace Caddis {
 
     /// <summary>The settings in a settings file; a missing key keeps its value in <paramref name="d"/>.</summary>
     public static global::Caddis.CaddisSettings ofJson(global::Caddis.CaddisSettings d, System.Text.Json.Nodes.JsonNode j) {
-      FSharpOption<int> port = Json.TryGetInt("port", j);
+      FSharpOption<int> port = Json.tryInt("port", j);
       FSharpOption<bool> lan = Json.tryBool("listenOnLan", j);
       FSharpOption<bool> autoStart = Json.tryBool("autoStart", j);
       FSharpOption<string> mode = Json.tryString("threadMode", j);
       FSharpOption<global::Caddis.ThreadMode> threadMode = mode == null ? null : ThreadModeModule.tryParse(mode.Value);
       FSharpOption<bool> echo = Json.tryBool("echoOutput", j);
       FSharpOption<bool> cancelWaiting = Json.tryBool("cancelWaitingCommands", j);
-      FSharpOption<int> maxChars = Json.TryGetInt("maxOutputChars", j);
+      FSharpOption<int> maxChars = Json.tryInt("maxOutputChars", j);
       FSharpOption<string[]> extra = global::Caddis.Http.Args.stringArray("extraFsiArgs", j);
       return new global::Caddis.CaddisSettings(
         port == null ? d.port : port.Value,
@@ -363,7 +363,7 @@ namespace Caddis {
     }
 
     public static System.Text.Json.Nodes.JsonNode toJson(global::Caddis.CaddisSettings s) =>
-      Json.ObjectFromProperties(Microsoft.FSharp.Collections.ListModule.OfArray(new[] {
+      Json.obj(Microsoft.FSharp.Collections.ListModule.OfArray(new[] {
         new System.Tuple<string, System.Text.Json.Nodes.JsonNode>("port", System.Text.Json.Nodes.JsonValue.Create(s.port)),
         new System.Tuple<string, System.Text.Json.Nodes.JsonNode>("listenOnLan", System.Text.Json.Nodes.JsonValue.Create(s.listenOnLan)),
         new System.Tuple<string, System.Text.Json.Nodes.JsonNode>("autoStart", System.Text.Json.Nodes.JsonValue.Create(s.autoStart)),

@@ -220,7 +220,7 @@ namespace Caddis
             FSharpOption<string> first = ArrayModule.TryFind<string>(HelperFunctions.IsNonCommentLine.Instance, lines);
             string firstLine = first != null ? first.Value : "";
             firstLine = firstLine.Length > 100 ? firstLine.Substring(0, 100) + "..." : firstLine;
-            return Json.ObjectFromProperties(ListModule.OfArray(new[]
+            return Json.obj(ListModule.OfArray(new[]
             {
                 new Tuple<string, JsonNode>("id", Json.ofString(r.id)),
                 new Tuple<string, JsonNode>("status", Json.ofString(RunStatusModule.toString(r.outcome.status))),

@@ -16,15 +16,13 @@ namespace Caddis
       new JsonSerializerOptions { WriteIndented = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
     /// <summary>An object of the given properties, in their order.</summary>
-    public static JsonObject ObjectFromProperties(FSharpList<Tuple<string, JsonNode>> props)
+    public static JsonObject obj(FSharpList<Tuple<string, JsonNode>> props)
     {
       var o = new JsonObject();
       foreach (var p in props)
         o[p.Item1] = p.Item2;
       return o;
     }
-
-    public static JsonObject obj(FSharpList<Tuple<string, JsonNode>> props) => ObjectFromProperties(props);
 
     public static JsonNode ofString(string s) => s == null ? null : JsonValue.Create(s);
 
@@ -41,21 +39,21 @@ namespace Caddis
     }
 
     /// <summary>The property <paramref name="name"/> of an object, if it is there and not null.</summary>
-    public static FSharpOption<JsonNode> FindProperty(string name, JsonNode n) =>
+    public static FSharpOption<JsonNode> tryProperty(string name, JsonNode n) =>
       n is JsonObject o && o.TryGetPropertyValue(name, out var v) && v != null ? FSharpOption<JsonNode>.Some(v) : null;
 
     public static FSharpOption<string> tryString(string name, JsonNode n)
     {
-      var v = FindProperty(name, n);
+      var v = tryProperty(name, n);
       if (v == null) return null;
       if (v.Value.GetValueKind() != JsonValueKind.String)
         throw new ArgumentException($"'{name}' must be a string.", name);
       return FSharpOption<string>.Some(v.Value.GetValue<string>());
     }
 
-    public static FSharpOption<int> TryGetInt(string name, JsonNode n)
+    public static FSharpOption<int> tryInt(string name, JsonNode n)
     {
-      var v = FindProperty(name, n);
+      var v = tryProperty(name, n);
       if (v == null) return null;
       if (v.Value is JsonValue j && j.GetValueKind() == JsonValueKind.Number && j.TryGetValue(out int i))
         return FSharpOption<int>.Some(i);
@@ -66,7 +64,7 @@ namespace Caddis
 
     public static FSharpOption<bool> tryBool(string name, JsonNode n)
     {
-      var v = FindProperty(name, n);
+      var v = tryProperty(name, n);
       if (v == null) return null;
       var kind = v.Value.GetValueKind();
       if (kind != JsonValueKind.True && kind != JsonValueKind.False)

@@ -89,12 +89,12 @@ public static partial class CommandReportModule
             {
                 for (var e2 = s.commandPairs; e2.TailOrNull is not null; e2 = e2.TailOrNull) {
                     var (command, result) = e2.HeadOrDefault;
-                    commands.Add(Json.ObjectFromProperties(ListModule.OfArray(new[] { new Tuple<string, JsonNode>("name", Json.ofString(command)), new Tuple<string, JsonNode>("result", Json.ofString(result)) })));
+                    commands.Add(Json.obj(ListModule.OfArray(new[] { new Tuple<string, JsonNode>("name", Json.ofString(command)), new Tuple<string, JsonNode>("result", Json.ofString(result)) })));
                 }
             }
-            steps.Add(Json.ObjectFromProperties(ListModule.OfArray(new[] { new Tuple<string, JsonNode>("macro", Json.ofString(s.macroText)), new Tuple<string, JsonNode>("commands", Json.arr(commands.Close())), new Tuple<string, JsonNode>("waitedAt", Json.ofOption(FSharpFunc<string, JsonNode>.FromConverter(Json.ofString), s.waitedAtValue)) })));
+            steps.Add(Json.obj(ListModule.OfArray(new[] { new Tuple<string, JsonNode>("macro", Json.ofString(s.macroText)), new Tuple<string, JsonNode>("commands", Json.arr(commands.Close())), new Tuple<string, JsonNode>("waitedAt", Json.ofOption(FSharpFunc<string, JsonNode>.FromConverter(Json.ofString), s.waitedAtValue)) })));
         }
-        return Json.ObjectFromProperties(ListModule.OfArray(new[] { new Tuple<string, JsonNode>("steps", Json.arr(steps.Close())), new Tuple<string, JsonNode>("notRun", Json.arr(r.notRunList.Select(Json.ofString))), new Tuple<string, JsonNode>("created", changedJson(r.createdPaths)), new Tuple<string, JsonNode>("changed", changedJson(r.changedPaths)), new Tuple<string, JsonNode>("changedByGroup", r.changedGroupCounts.TailOrNull != null ? Json.ObjectFromProperties(ListModule.OfSeq(r.changedGroupCounts.Select(g => {
+        return Json.obj(ListModule.OfArray(new[] { new Tuple<string, JsonNode>("steps", Json.arr(steps.Close())), new Tuple<string, JsonNode>("notRun", Json.arr(r.notRunList.Select(Json.ofString))), new Tuple<string, JsonNode>("created", changedJson(r.createdPaths)), new Tuple<string, JsonNode>("changed", changedJson(r.changedPaths)), new Tuple<string, JsonNode>("changedByGroup", r.changedGroupCounts.TailOrNull != null ? Json.obj(ListModule.OfSeq(r.changedGroupCounts.Select(g => {
             var (name, n) = g;
             return new Tuple<string, JsonNode>(name, JsonValue.Create(n));
         }))) : null), new Tuple<string, JsonNode>("deleted", changedJson(r.deletedPaths)), new Tuple<string, JsonNode>("selected", Json.ofOption(fileItems, r.selectedPaths)) }));
@@ -154,5 +154,5 @@ public static partial class FileItemModule
 
     /// <summary>A file entry as JSON: its name, size, MIME type, path and URL.</summary>
     public static JsonNode toJson(string baseUrl, string id, FileItem f) =>
-        Json.ObjectFromProperties(ListModule.OfArray(new[] { new Tuple<string, JsonNode>("name", Json.ofString(f.itemName)), new Tuple<string, JsonNode>("size", JsonValue.Create(f.itemSize)), new Tuple<string, JsonNode>("mime", Json.ofString(f.itemMime)), new Tuple<string, JsonNode>("path", Json.ofString(f.itemPath)), new Tuple<string, JsonNode>("url", Json.ofString(url(baseUrl, id, f))) }));
+        Json.obj(ListModule.OfArray(new[] { new Tuple<string, JsonNode>("name", Json.ofString(f.itemName)), new Tuple<string, JsonNode>("size", JsonValue.Create(f.itemSize)), new Tuple<string, JsonNode>("mime", Json.ofString(f.itemMime)), new Tuple<string, JsonNode>("path", Json.ofString(f.itemPath)), new Tuple<string, JsonNode>("url", Json.ofString(url(baseUrl, id, f))) }));
 }

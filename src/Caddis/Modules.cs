@@ -45,7 +45,7 @@ namespace Caddis
 
     public static JsonNode toJson(ExceptionInfo x)
     {
-      return Json.ObjectFromProperties(ListModule.OfArray(new[]
+      return Json.obj(ListModule.OfArray(new[]
       {
         new Tuple<string, JsonNode>("type", Json.ofString(x.exceptionTypeName)),
         new Tuple<string, JsonNode>("message", Json.ofString(x.exceptionMessage)),
@@ -141,7 +141,7 @@ namespace Caddis
 
     public static JsonNode toJson(Diagnostic d)
     {
-      return Json.ObjectFromProperties(ListModule.OfArray(new[]
+      return Json.obj(ListModule.OfArray(new[]
       {
         new Tuple<string, JsonNode>("severity", Json.ofString(d.severityText)),
         new Tuple<string, JsonNode>("message", Json.ofString(d.messageText)),

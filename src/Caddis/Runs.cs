@@ -107,14 +107,14 @@ public partial class Run {
         JsonNode value = null;
         if (result.ValuePair != null) {
             Tuple<string, string> pair = result.ValuePair.Value;
-            value = ObjectFromProperties(ListModule.OfArray(new[] {
+            value = obj(ListModule.OfArray(new[] {
                 Field("type", ofString(pair.Item1)),
                 Field("text", ofString(pair.Item2)) }));
         }
         //  Inline the captured text of every stream, and flag when any of it overflowed.
         bool truncated = stdOut.overflowed || stdErr.overflowed || fsiOut.overflowed || commandLine.overflowed;
 
-        return ObjectFromProperties(ListModule.OfArray(new[] {
+        return obj(ListModule.OfArray(new[] {
             Field("id", ofString(id)),
             Field("kind", ofString(kind.Tag == 0 ? "fsharp" :
                                    kind.Tag == 1 ? "commands" : "export")),

@@ -32,8 +32,8 @@ namespace Caddis.Http
         {
             var code = Json.tryString("code", n);
             var path = Json.tryString("path", n);
-            var timeoutMs = Json.TryGetInt("timeoutMs", n);
-            var waitMs = Json.TryGetInt("waitMs", n);
+            var timeoutMs = Json.tryInt("timeoutMs", n);
+            var waitMs = Json.tryInt("waitMs", n);
             var recordUndo = Json.tryBool("recordUndo", n);
             return new EvalArgs(code, path, timeoutMs, waitMs, recordUndo == null ? true : recordUndo.Value);
         }
@@ -76,7 +76,7 @@ namespace Caddis.Http
         public static CommandArgs commands(HostInfo info, JsonNode n)
         {
             string[] commands;
-            var v = Json.FindProperty("commands", n);
+            var v = Json.tryProperty("commands", n);
             if (v != null && v.Value.GetValueKind() == JsonValueKind.String)
             {
                 commands = new[] { v.Value.GetValue<string>() };
@@ -88,7 +88,7 @@ namespace Caddis.Http
             }
             var selectIds = stringArray("select", n);
             var select = selectIds == null ? null : FSharpOption<string[]>.Some(objectIds(info, "select", selectIds.Value));
-            return new CommandArgs(commands, select, Json.TryGetInt("inputTimeoutMs", n), Json.TryGetInt("waitMs", n));
+            return new CommandArgs(commands, select, Json.tryInt("inputTimeoutMs", n), Json.tryInt("waitMs", n));
         }
 
         public static ExportSelection exportSelection(HostInfo info, JsonNode n)

@@ -24,28 +24,28 @@ namespace Caddis.Http
         // ---- JSON helpers.
 
         internal static JsonNode strProp(string description) =>
-            Json.ObjectFromProperties(FSharpList<Tuple<string, JsonNode>>.Cons(
+            Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                 new Tuple<string, JsonNode>("type", Json.ofString("string")),
                 FSharpList<Tuple<string, JsonNode>>.Cons(
                     new Tuple<string, JsonNode>("description", Json.ofString(description)),
                     FSharpList<Tuple<string, JsonNode>>.Empty)));
 
         internal static JsonNode intProp(string description) =>
-            Json.ObjectFromProperties(FSharpList<Tuple<string, JsonNode>>.Cons(
+            Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                 new Tuple<string, JsonNode>("type", Json.ofString("integer")),
                 FSharpList<Tuple<string, JsonNode>>.Cons(
                     new Tuple<string, JsonNode>("description", Json.ofString(description)),
                     FSharpList<Tuple<string, JsonNode>>.Empty)));
 
         internal static JsonNode boolProp(string description) =>
-            Json.ObjectFromProperties(FSharpList<Tuple<string, JsonNode>>.Cons(
+            Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                 new Tuple<string, JsonNode>("type", Json.ofString("boolean")),
                 FSharpList<Tuple<string, JsonNode>>.Cons(
                     new Tuple<string, JsonNode>("description", Json.ofString(description)),
                     FSharpList<Tuple<string, JsonNode>>.Empty)));
 
         internal static JsonNode enumOf(FSharpList<string> values, string description) =>
-            Json.ObjectFromProperties(FSharpList<Tuple<string, JsonNode>>.Cons(
+            Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                 new Tuple<string, JsonNode>("type", Json.ofString("string")),
                 FSharpList<Tuple<string, JsonNode>>.Cons(
                     new Tuple<string, JsonNode>("enum", (JsonNode)Json.arr(Microsoft.FSharp.Collections.SeqModule.Map<string, JsonNode>(
@@ -55,10 +55,10 @@ namespace Caddis.Http
                         FSharpList<Tuple<string, JsonNode>>.Empty))));
 
         internal static JsonNode idArray(string description) =>
-            Json.ObjectFromProperties(FSharpList<Tuple<string, JsonNode>>.Cons(
+            Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                 new Tuple<string, JsonNode>("type", Json.ofString("array")),
                 FSharpList<Tuple<string, JsonNode>>.Cons(
-                    new Tuple<string, JsonNode>("items", (JsonNode)Json.ObjectFromProperties(FSharpList<Tuple<string, JsonNode>>.Cons(
+                    new Tuple<string, JsonNode>("items", (JsonNode)Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                         new Tuple<string, JsonNode>("type", Json.ofString("string")),
                         FSharpList<Tuple<string, JsonNode>>.Empty))),
                     FSharpList<Tuple<string, JsonNode>>.Cons(
@@ -201,24 +201,24 @@ namespace Caddis.Http
             var props = Microsoft.FSharp.Collections.ListModule.Map<Tuple<string, JsonNode>, Tuple<string, JsonNode>>(
                 McpHelpers.ClonePropertyFunction.Instance, t.PropertyPairs);
             // A short, human title next to the name.
-            return Json.ObjectFromProperties(FSharpList<Tuple<string, JsonNode>>.Cons(
+            return Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                 new Tuple<string, JsonNode>("name", Json.ofString(t.ToolName)),
                 FSharpList<Tuple<string, JsonNode>>.Cons(
                     new Tuple<string, JsonNode>("title", Json.ofString(t.DisplayTitle)),
                     FSharpList<Tuple<string, JsonNode>>.Cons(
                         new Tuple<string, JsonNode>("description", Json.ofString(t.HelpText)),
                         FSharpList<Tuple<string, JsonNode>>.Cons(
-                            new Tuple<string, JsonNode>("inputSchema", (JsonNode)Json.ObjectFromProperties(FSharpList<Tuple<string, JsonNode>>.Cons(
+                            new Tuple<string, JsonNode>("inputSchema", (JsonNode)Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                                 new Tuple<string, JsonNode>("type", Json.ofString("object")),
                                 FSharpList<Tuple<string, JsonNode>>.Cons(
-                                    new Tuple<string, JsonNode>("properties", (JsonNode)Json.ObjectFromProperties(props)),
+                                    new Tuple<string, JsonNode>("properties", (JsonNode)Json.obj(props)),
                                     FSharpList<Tuple<string, JsonNode>>.Cons(
                                         new Tuple<string, JsonNode>("required", (JsonNode)Json.arr(
                                             Microsoft.FSharp.Collections.SeqModule.Map<string, JsonNode>(
                                                 McpHelpers.StringToJsonNodeFunction.Instance, t.RequiredNames))),
                                         FSharpList<Tuple<string, JsonNode>>.Empty))))),
                             FSharpList<Tuple<string, JsonNode>>.Cons(
-                                new Tuple<string, JsonNode>("annotations", (JsonNode)Json.ObjectFromProperties(FSharpList<Tuple<string, JsonNode>>.Cons(
+                                new Tuple<string, JsonNode>("annotations", (JsonNode)Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                                     new Tuple<string, JsonNode>("title", Json.ofString(t.DisplayTitle)),
                                     FSharpList<Tuple<string, JsonNode>>.Cons(
                                         new Tuple<string, JsonNode>("readOnlyHint", (JsonNode)JsonValue.Create(t.IsReadOnlyHint)),
@@ -235,7 +235,7 @@ namespace Caddis.Http
         // ---- JSON-RPC.
 
         internal static JsonNode response(JsonNode id, JsonNode result) =>
-            Json.ObjectFromProperties(FSharpList<Tuple<string, JsonNode>>.Cons(
+            Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                 new Tuple<string, JsonNode>("jsonrpc", Json.ofString("2.0")),
                 FSharpList<Tuple<string, JsonNode>>.Cons(
                     id == null
@@ -246,14 +246,14 @@ namespace Caddis.Http
                         FSharpList<Tuple<string, JsonNode>>.Empty))));
 
         internal static JsonNode errorResponse(JsonNode id, int code, string message) =>
-            Json.ObjectFromProperties(FSharpList<Tuple<string, JsonNode>>.Cons(
+            Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                 new Tuple<string, JsonNode>("jsonrpc", Json.ofString("2.0")),
                 FSharpList<Tuple<string, JsonNode>>.Cons(
                     id == null
                         ? new Tuple<string, JsonNode>("id", null)
                         : new Tuple<string, JsonNode>("id", id.DeepClone()),
                     FSharpList<Tuple<string, JsonNode>>.Cons(
-                        new Tuple<string, JsonNode>("error", (JsonNode)Json.ObjectFromProperties(FSharpList<Tuple<string, JsonNode>>.Cons(
+                        new Tuple<string, JsonNode>("error", (JsonNode)Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                             new Tuple<string, JsonNode>("code", (JsonNode)JsonValue.Create(code)),
                             FSharpList<Tuple<string, JsonNode>>.Cons(
                                 new Tuple<string, JsonNode>("message", Json.ofString(message)),
@@ -261,7 +261,7 @@ namespace Caddis.Http
                         FSharpList<Tuple<string, JsonNode>>.Empty))));
 
         internal static JsonNode text(string s) =>
-            Json.ObjectFromProperties(FSharpList<Tuple<string, JsonNode>>.Cons(
+            Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                 new Tuple<string, JsonNode>("type", Json.ofString("text")),
                 FSharpList<Tuple<string, JsonNode>>.Cons(
                     new Tuple<string, JsonNode>("text", Json.ofString(s)),
@@ -284,16 +284,16 @@ namespace Caddis.Http
             string version = requested != null && Array.IndexOf(supportedVersions, requested.Value) >= 0
                 ? requested.Value
                 : supportedVersions[0];
-            return Json.ObjectFromProperties(FSharpList<Tuple<string, JsonNode>>.Cons(
+            return Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                 new Tuple<string, JsonNode>("protocolVersion", Json.ofString(version)),
                 FSharpList<Tuple<string, JsonNode>>.Cons(
-                    new Tuple<string, JsonNode>("capabilities", (JsonNode)Json.ObjectFromProperties(FSharpList<Tuple<string, JsonNode>>.Cons(
-                        new Tuple<string, JsonNode>("tools", (JsonNode)Json.ObjectFromProperties(FSharpList<Tuple<string, JsonNode>>.Cons(
+                    new Tuple<string, JsonNode>("capabilities", (JsonNode)Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
+                        new Tuple<string, JsonNode>("tools", (JsonNode)Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                             new Tuple<string, JsonNode>("listChanged", (JsonNode)JsonValue.Create(false)),
                             FSharpList<Tuple<string, JsonNode>>.Empty))),
                         FSharpList<Tuple<string, JsonNode>>.Empty))),
                     FSharpList<Tuple<string, JsonNode>>.Cons(
-                        new Tuple<string, JsonNode>("serverInfo", (JsonNode)Json.ObjectFromProperties(FSharpList<Tuple<string, JsonNode>>.Cons(
+                        new Tuple<string, JsonNode>("serverInfo", (JsonNode)Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                             new Tuple<string, JsonNode>("name", Json.ofString(info.mcpServerNameValue)),
                             FSharpList<Tuple<string, JsonNode>>.Cons(
                                 new Tuple<string, JsonNode>("title", Json.ofString("Caddis")),
@@ -306,7 +306,7 @@ namespace Caddis.Http
         }
 
         internal static JsonNode toolResult(bool isError, FSharpList<JsonNode> content) =>
-            Json.ObjectFromProperties(FSharpList<Tuple<string, JsonNode>>.Cons(
+            Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                 new Tuple<string, JsonNode>("content", (JsonNode)Json.arr(content)),
                 FSharpList<Tuple<string, JsonNode>>.Cons(
                     new Tuple<string, JsonNode>("isError", (JsonNode)JsonValue.Create(isError)),

@@ -63,14 +63,14 @@ public partial class McpEndpoint
         }
         if (msg is not JsonObject)
             return Response.NewJsonResponse(400, errorResponse(null, -32600, "Invalid request: send one JSON-RPC message, an object."));
-        JsonNode id = Json.FindProperty("id", msg)?.Value;
-        JsonNode method = Json.FindProperty("method", msg)?.Value;
+        JsonNode id = Json.tryProperty("id", msg)?.Value;
+        JsonNode method = Json.tryProperty("method", msg)?.Value;
         if (method == null || method.GetValueKind() != JsonValueKind.String)
             return id == null ? Response.NewEmptyResponse(202) : Response.NewJsonResponse(400, errorResponse(id, -32600, "Invalid request: 'method' is missing."));
         // A notification gets no answer.
         if (id == null)
             return Response.NewEmptyResponse(202);
-        JsonNode p = Json.FindProperty("params", msg)?.Value ?? new JsonObject();
+        JsonNode p = Json.tryProperty("params", msg)?.Value ?? new JsonObject();
         switch (method.GetValue<string>())
         {
             case "initialize":
@@ -79,13 +79,13 @@ public partial class McpEndpoint
             case "ping":
                 return Response.NewJsonResponse(200, response(id, new JsonObject()));
             case "tools/list":
-                return Response.NewJsonResponse(200, response(id, Json.ObjectFromProperties(ListModule.OfArray(new[] {
+                return Response.NewJsonResponse(200, response(id, Json.obj(ListModule.OfArray(new[] {
                     prop("tools", Json.arr(ListModule.Map(FSharpFunc<McpTool, JsonNode>.FromConverter(toolJson), tools))) }))));
             case "tools/call":
-                string name = Json.FindProperty("name", p)?.Value is JsonValue n && n.GetValueKind() == JsonValueKind.String ? n.GetValue<string>() : "";
+                string name = Json.tryProperty("name", p)?.Value is JsonValue n && n.GetValueKind() == JsonValueKind.String ? n.GetValue<string>() : "";
                 if (!tools.Any(t => t.ToolName == name))
                     return Response.NewJsonResponse(200, errorResponse(id, -32602, $"Unknown tool '{name}'."));
-                JsonNode args = Json.FindProperty("arguments", p)?.Value ?? new JsonObject();
+                JsonNode args = Json.tryProperty("arguments", p)?.Value ?? new JsonObject();
                 return Response.NewJsonResponse(200, response(id, await callTool(req, id, name, args)));
             default:
                 return Response.NewJsonResponse(200, errorResponse(id, -32601, $"Method not found: '{method.GetValue<string>()}'."));
@@ -115,8 +115,8 @@ public partial class McpEndpoint
                 {
                     FSharpOption<string> id = Json.tryString("runId", a) ?? throw new ArgumentException("Provide 'runId', e.g. 'r12'.", "runId");
                     FSharpOption<Run> run = Service.runs.TryGet(id.Value.Trim()) ?? throw new ArgumentException($"Run '{id.Value}' not found.", "runId");
-                    FSharpOption<int> from = Json.TryGetInt("stdoutOffset", a);
-                    await wait(run.Value, Json.TryGetInt("waitMs", a));
+                    FSharpOption<int> from = Json.tryInt("stdoutOffset", a);
+                    await wait(run.Value, Json.tryInt("waitMs", a));
                     return runResult(req, FSharpList<string>.Empty, from == null ? 0L : from.Value, run.Value);
                 }
                 case "caddis_check":
@@ -150,7 +150,7 @@ public partial class McpEndpoint
                     FSharpOption<string> format = Json.tryString("format", a) ?? throw new ArgumentException("Provide 'format', a file extension like 'stl'.", "format");
                     ExportSelection selection = Args.exportSelection(info, a);
                     Run run = await startOnce(req, requestId, () => Task.FromResult(Service.StartExport(format.Value, Json.tryString("name", a), selection)));
-                    return await finished(req, run, Json.TryGetInt("waitMs", a));
+                    return await finished(req, run, Json.tryInt("waitMs", a));
                 }
                 default:
                 {
@@ -199,8 +199,8 @@ public partial class McpEndpoint
     {
         Service.failIfBusy(true);
         FSharpOption<string> view = Json.tryString("view", a);
-        FSharpOption<int> width = Json.TryGetInt("width", a);
-        FSharpOption<int> height = Json.TryGetInt("height", a);
+        FSharpOption<int> width = Json.tryInt("width", a);
+        FSharpOption<int> height = Json.tryInt("height", a);
         FSharpOption<string> displayMode = Json.tryString("displayMode", a);
         string dir = Path.Combine(Service.runs.rootDir, "captures");
         Directory.CreateDirectory(dir);
@@ -222,16 +222,16 @@ public partial class McpEndpoint
     {
         FsiHost fsi = Service.fsi;
         FSharpOption<Run> current = fsi.Current;
-        return Json.ObjectFromProperties(ListModule.OfSeq(new[] {
+        return Json.obj(ListModule.OfSeq(new[] {
             prop("state", Json.ofString(FsiStateModule.toString(fsi.State))),
             prop("mode", Json.ofString(ThreadModeModule.toString(fsi.Mode))),
             prop("currentRun", current == null ? null : Service.RunSummary(current.Value)),
-            prop("versions", Json.ObjectFromProperties(ListModule.OfArray(new[] {
+            prop("versions", Json.obj(ListModule.OfArray(new[] {
                 prop("caddis", Json.ofString(Service.version)),
                 prop("fsharpCore", Json.ofString(versionOf(typeof(FSharpList<>)))),
                 prop("fsharpCompilerService", Json.ofString(versionOf(typeof(FSharp.Compiler.Interactive.Shell)))),
                 prop("dotnet", Json.ofString(RuntimeInformation.FrameworkDescription)) }))),
-            prop("host", Json.ObjectFromProperties(FSharpList<Tuple<string, JsonNode>>.Cons(prop("description", Json.ofString(Service.host.Description)), Service.host.Status())))
+            prop("host", Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(prop("description", Json.ofString(Service.host.Description)), Service.host.Status())))
         }.Concat(serverInfo.Invoke(null))));
     }
 }

@@ -398,7 +398,7 @@ public static partial class McpView
                     new Tuple<string, JsonNode>("mimeType", Json.ofString(f.itemMime)),
                 });
                 return FSharpOption<Tuple<FileItem, JsonNode>>.Some(
-                    new Tuple<FileItem, JsonNode>(f, Json.ObjectFromProperties(properties)));
+                    new Tuple<FileItem, JsonNode>(f, Json.obj(properties)));
             }
             catch (Exception)
             {

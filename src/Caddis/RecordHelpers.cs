@@ -89,14 +89,6 @@ namespace Caddis
         }
 
         [Serializable]
-        internal sealed class TextJsonConverter : FSharpFunc<string, JsonNode>
-        {
-            public override JsonNode Invoke(string s) => Json.ofString(s);
-
-            internal static readonly TextJsonConverter Instance = new TextJsonConverter();
-        }
-
-        [Serializable]
         internal sealed class DiagnosticJsonConverter : FSharpFunc<Diagnostic, JsonNode>
         {
             public override JsonNode Invoke(Diagnostic d) => DiagnosticModule.toJson(d);
@@ -155,22 +147,6 @@ namespace Caddis
             && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, x.PropertyPairs, y.PropertyPairs)
             && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, x.RequiredNames, y.RequiredNames)
             && x.IsReadOnlyHint == y.IsReadOnlyHint && x.IsDestructiveHint == y.IsDestructiveHint && x.IsIdempotentHint == y.IsIdempotentHint;
-
-        [Serializable]
-        internal sealed class StringToJsonFunction : FSharpFunc<string, JsonNode>
-        {
-            public override JsonNode Invoke(string s) => Json.ofString(s);
-
-            internal static readonly StringToJsonFunction Instance = new StringToJsonFunction();
-        }
-
-        [Serializable]
-        internal sealed class StringToJsonNodeFunction : FSharpFunc<string, JsonNode>
-        {
-            public override JsonNode Invoke(string s) => Json.ofString(s);
-
-            internal static readonly StringToJsonNodeFunction Instance = new StringToJsonNodeFunction();
-        }
 
         // A copy of a schema property, since a JSON node has one parent only.
         [Serializable]

@@ -125,7 +125,7 @@ public partial class Run {
             Field("startedAt", ofString(startedAt.ToString("o"))),
             Field("durationMs", JsonValue.Create((long)Duration.TotalMilliseconds)),
             Field("message", ofOption<string>(RecordHelpers.StringJsonConverter.Instance, result.MessageText)),
-            Field("notes", arr(SeqModule.Map<string, JsonNode>(RecordHelpers.TextJsonConverter.Instance, Notes))),
+            Field("notes", arr(SeqModule.Map<string, JsonNode>(RecordHelpers.StringJsonConverter.Instance, Notes))),
             Field("value", value),
             Field("stdout", ofString(stdOut.View(0L, Int32.MaxValue).Item1)),
             Field("stderr", ofString(stdErr.View(0L, Int32.MaxValue).Item1)),

@@ -48,8 +48,8 @@ namespace Caddis.Http
             Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                 new Tuple<string, JsonNode>("type", Json.ofString("string")),
                 FSharpList<Tuple<string, JsonNode>>.Cons(
-                    new Tuple<string, JsonNode>("enum", (JsonNode)Json.arr(Microsoft.FSharp.Collections.SeqModule.Map<string, JsonNode>(
-                        McpHelpers.StringToJsonFunction.Instance, values))),
+                    new Tuple<string, JsonNode>("enum", Json.arr(Microsoft.FSharp.Collections.SeqModule.Map<string, JsonNode>(
+                        RecordHelpers.StringJsonConverter.Instance, values))),
                     FSharpList<Tuple<string, JsonNode>>.Cons(
                         new Tuple<string, JsonNode>("description", Json.ofString(description)),
                         FSharpList<Tuple<string, JsonNode>>.Empty))));
@@ -58,7 +58,7 @@ namespace Caddis.Http
             Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                 new Tuple<string, JsonNode>("type", Json.ofString("array")),
                 FSharpList<Tuple<string, JsonNode>>.Cons(
-                    new Tuple<string, JsonNode>("items", (JsonNode)Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
+                    new Tuple<string, JsonNode>("items", Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                         new Tuple<string, JsonNode>("type", Json.ofString("string")),
                         FSharpList<Tuple<string, JsonNode>>.Empty))),
                     FSharpList<Tuple<string, JsonNode>>.Cons(
@@ -157,7 +157,7 @@ namespace Caddis.Http
                     new Tuple<string, JsonNode>("view", strProp(t.captureViewText)),
                     FSharpList<Tuple<string, JsonNode>>.Cons(
                         new Tuple<string, JsonNode>("width", intProp(
-                            $"Width in pixels. Default: follows the aspect ratio of the view if 'height' is given, otherwise the size of the view, scaled down to at most {1280} pixels on the long edge.")),
+                            $"Width in pixels. Default: follows the aspect ratio of the view if 'height' is given, otherwise the size of the view, scaled down to at most 1280 pixels on the long edge.")),
                         FSharpList<Tuple<string, JsonNode>>.Cons(
                             new Tuple<string, JsonNode>("height", intProp(
                                 "Height in pixels. Default: follows the aspect ratio of the view if 'width' is given, otherwise like 'width'.")),
@@ -208,26 +208,26 @@ namespace Caddis.Http
                     FSharpList<Tuple<string, JsonNode>>.Cons(
                         new Tuple<string, JsonNode>("description", Json.ofString(t.HelpText)),
                         FSharpList<Tuple<string, JsonNode>>.Cons(
-                            new Tuple<string, JsonNode>("inputSchema", (JsonNode)Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
+                            new Tuple<string, JsonNode>("inputSchema", Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                                 new Tuple<string, JsonNode>("type", Json.ofString("object")),
                                 FSharpList<Tuple<string, JsonNode>>.Cons(
-                                    new Tuple<string, JsonNode>("properties", (JsonNode)Json.obj(props)),
+                                    new Tuple<string, JsonNode>("properties", Json.obj(props)),
                                     FSharpList<Tuple<string, JsonNode>>.Cons(
-                                        new Tuple<string, JsonNode>("required", (JsonNode)Json.arr(
+                                        new Tuple<string, JsonNode>("required", Json.arr(
                                             Microsoft.FSharp.Collections.SeqModule.Map<string, JsonNode>(
-                                                McpHelpers.StringToJsonNodeFunction.Instance, t.RequiredNames))),
+                                                RecordHelpers.StringJsonConverter.Instance, t.RequiredNames))),
                                         FSharpList<Tuple<string, JsonNode>>.Empty))))),
                             FSharpList<Tuple<string, JsonNode>>.Cons(
-                                new Tuple<string, JsonNode>("annotations", (JsonNode)Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
+                                new Tuple<string, JsonNode>("annotations", Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                                     new Tuple<string, JsonNode>("title", Json.ofString(t.DisplayTitle)),
                                     FSharpList<Tuple<string, JsonNode>>.Cons(
-                                        new Tuple<string, JsonNode>("readOnlyHint", (JsonNode)JsonValue.Create(t.IsReadOnlyHint)),
+                                        new Tuple<string, JsonNode>("readOnlyHint", JsonValue.Create(t.IsReadOnlyHint)),
                                         FSharpList<Tuple<string, JsonNode>>.Cons(
-                                            new Tuple<string, JsonNode>("destructiveHint", (JsonNode)JsonValue.Create(t.IsDestructiveHint)),
+                                            new Tuple<string, JsonNode>("destructiveHint", JsonValue.Create(t.IsDestructiveHint)),
                                             FSharpList<Tuple<string, JsonNode>>.Cons(
-                                                new Tuple<string, JsonNode>("idempotentHint", (JsonNode)JsonValue.Create(t.IsIdempotentHint)),
+                                                new Tuple<string, JsonNode>("idempotentHint", JsonValue.Create(t.IsIdempotentHint)),
                                                 FSharpList<Tuple<string, JsonNode>>.Cons(
-                                                    new Tuple<string, JsonNode>("openWorldHint", (JsonNode)JsonValue.Create(false)),
+                                                    new Tuple<string, JsonNode>("openWorldHint", JsonValue.Create(false)),
                                                     FSharpList<Tuple<string, JsonNode>>.Empty))))))),
                                 FSharpList<Tuple<string, JsonNode>>.Empty))))));
         }
@@ -253,8 +253,8 @@ namespace Caddis.Http
                         ? new Tuple<string, JsonNode>("id", null)
                         : new Tuple<string, JsonNode>("id", id.DeepClone()),
                     FSharpList<Tuple<string, JsonNode>>.Cons(
-                        new Tuple<string, JsonNode>("error", (JsonNode)Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
-                            new Tuple<string, JsonNode>("code", (JsonNode)JsonValue.Create(code)),
+                        new Tuple<string, JsonNode>("error", Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
+                            new Tuple<string, JsonNode>("code", JsonValue.Create(code)),
                             FSharpList<Tuple<string, JsonNode>>.Cons(
                                 new Tuple<string, JsonNode>("message", Json.ofString(message)),
                                 FSharpList<Tuple<string, JsonNode>>.Empty)))),
@@ -287,13 +287,13 @@ namespace Caddis.Http
             return Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                 new Tuple<string, JsonNode>("protocolVersion", Json.ofString(version)),
                 FSharpList<Tuple<string, JsonNode>>.Cons(
-                    new Tuple<string, JsonNode>("capabilities", (JsonNode)Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
-                        new Tuple<string, JsonNode>("tools", (JsonNode)Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
-                            new Tuple<string, JsonNode>("listChanged", (JsonNode)JsonValue.Create(false)),
+                    new Tuple<string, JsonNode>("capabilities", Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
+                        new Tuple<string, JsonNode>("tools", Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
+                            new Tuple<string, JsonNode>("listChanged", JsonValue.Create(false)),
                             FSharpList<Tuple<string, JsonNode>>.Empty))),
                         FSharpList<Tuple<string, JsonNode>>.Empty))),
                     FSharpList<Tuple<string, JsonNode>>.Cons(
-                        new Tuple<string, JsonNode>("serverInfo", (JsonNode)Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
+                        new Tuple<string, JsonNode>("serverInfo", Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
                             new Tuple<string, JsonNode>("name", Json.ofString(info.mcpServerNameValue)),
                             FSharpList<Tuple<string, JsonNode>>.Cons(
                                 new Tuple<string, JsonNode>("title", Json.ofString("Caddis")),
@@ -307,9 +307,9 @@ namespace Caddis.Http
 
         internal static JsonNode toolResult(bool isError, FSharpList<JsonNode> content) =>
             Json.obj(FSharpList<Tuple<string, JsonNode>>.Cons(
-                new Tuple<string, JsonNode>("content", (JsonNode)Json.arr(content)),
+                new Tuple<string, JsonNode>("content", Json.arr(content)),
                 FSharpList<Tuple<string, JsonNode>>.Cons(
-                    new Tuple<string, JsonNode>("isError", (JsonNode)JsonValue.Create(isError)),
+                    new Tuple<string, JsonNode>("isError", JsonValue.Create(isError)),
                     FSharpList<Tuple<string, JsonNode>>.Empty)));
 
         internal JsonNode runResult(Request req, FSharpList<string> notes, long stdoutFrom, Run run)

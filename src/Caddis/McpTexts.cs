@@ -279,11 +279,11 @@ namespace Caddis
     {
       if (this != null)
       {
-        return global::Caddis.RecordHelpers.CompareMcpTexts(this, (McpTexts)obj, null);
+        return global::Caddis.RecordHelpers.CompareMcpTexts(this, obj, null);
       }
       else
       {
-        if ((object)(McpTexts)obj != null)
+        if (obj != null)
         {
           return -1;
         }
@@ -304,11 +304,11 @@ namespace Caddis
       McpTexts a = (McpTexts)obj;
       if (this != null)
       {
-        return global::Caddis.RecordHelpers.CompareMcpTextsWith(comp, this, obj, (McpTexts)a, null);
+        return global::Caddis.RecordHelpers.CompareMcpTextsWith(comp, this, obj, a, null);
       }
       else
       {
-        if ((object)(McpTexts)obj != null)
+        if (obj != null)
         {
           return -1;
         }
@@ -333,16 +333,16 @@ namespace Caddis
 
     public sealed override int GetHashCode()
     {
-      return ((global::System.Collections.IStructuralEquatable)this).GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+      return this.GetHashCode(LanguagePrimitives.GenericEqualityComparer);
     }
 
     public bool Equals(McpTexts obj, global::System.Collections.IEqualityComparer comp)
     {
       if (this != null)
       {
-        if ((object)(McpTexts)obj != null)
+        if (obj != null)
         {
-          return global::Caddis.RecordHelpers.McpTextsEqual(this, (McpTexts)obj, comp, null);
+          return global::Caddis.RecordHelpers.McpTextsEqual(this, obj, comp, null);
         }
         else
         {
@@ -351,7 +351,7 @@ namespace Caddis
       }
       else
       {
-        if ((object)(McpTexts)obj != null)
+        if (obj != null)
         {
           return false;
         }
@@ -446,7 +446,7 @@ namespace Caddis
       }
       else
       {
-        if ((object)(McpTexts)obj != null)
+        if (obj != null)
         {
           return false;
         }

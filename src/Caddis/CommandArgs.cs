@@ -201,7 +201,7 @@ namespace Caddis
             failIfBusy(false);
             FSharpOption<Run> run = runId != null
                 ? runs.TryGet(runId.Value)
-                : ArrayModule.TryFind((FSharpFunc<Run, bool>)HelperFunctions.RunHasResultPredicate.Instance, ArrayModule.Reverse(runs.order.ToArray()));
+                : ArrayModule.TryFind(HelperFunctions.IsUndoableRun.Instance, ArrayModule.Reverse(runs.order.ToArray()));
             if (run == null)
             {
                 string message = runId != null ? $"Run '{runId.Value}' not found." : "There is no run with an undo record.";

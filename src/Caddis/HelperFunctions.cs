@@ -40,11 +40,11 @@ namespace Caddis
 
         // A run that made changes that can be undone.
         [Serializable]
-        internal sealed class RunHasResultPredicate : FSharpFunc<Run, bool>
+        internal sealed class IsUndoableRun : FSharpFunc<Run, bool>
         {
             public override bool Invoke(Run r) => r.IsFinished && r.undoSerial != null;
 
-            internal static readonly RunHasResultPredicate Instance = new RunHasResultPredicate();
+            internal static readonly IsUndoableRun Instance = new IsUndoableRun();
         }
 
         [Serializable]

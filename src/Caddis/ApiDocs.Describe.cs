@@ -169,7 +169,7 @@ public partial class ApiDocs
         return Regex.Replace(collapse(sb.ToString()), @"\s+([.,;:)])", "$1");
     }
 
-    internal static string clip(string s) => Http.McpView.ClipText(maxChars, s);
+    internal static string clip(string s) => Http.McpView.clip(maxChars, s);
 }
 }
 

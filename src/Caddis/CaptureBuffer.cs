@@ -44,6 +44,6 @@ public sealed class CaptureBuffer {
         }
         return s.Length <= maxChars
             ? new Tuple<string, bool>(s, false)
-            : new Tuple<string, bool>(Http.McpView.ClipText(maxChars, s), true);
+            : new Tuple<string, bool>(Http.McpView.clip(maxChars, s), true);
     }
 }

@@ -72,7 +72,7 @@ public class RulesTests {
     Assert.Equal(Tuple.Create("0123456789", false), b.View(0, 100));
     Assert.Equal(Tuple.Create("789", false), b.View(7, 100));
     Assert.Equal("", b.View(50, 100).Item1);
-    var clipped = McpView.ClipText(20, new string('a', 30) + new string('b', 30));
+    var clipped = McpView.clip(20, new string('a', 30) + new string('b', 30));
     Assert.StartsWith("aaaaaaaa\n[... 40 characters left out ...]\nbbbbbbbbbbbb", clipped);
     var big = new CaptureBuffer(100);
     big.Append(new string('x', 50));

@@ -22,7 +22,7 @@ public static partial class McpView
     public static FSharpList<string> fileLines(string baseUrl, string id, FSharpList<FileItem> inlined, IEnumerable<FileItem> items) =>
         ListModule.OfSeq(items.Select(f =>
             $"{f.itemName} ({formatSize(f.itemSize)}, {f.itemMime}): {FileItemModule.url(baseUrl, id, f)}"
-            + (ListContainsFile(f, 0, inlined) ? ", shown as an image" : "")));
+            + (ListContainsFile(f, inlined) ? ", shown as an image" : "")));
 
     public static string formatSize(long bytes)
     {

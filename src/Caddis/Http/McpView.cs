@@ -16,7 +16,7 @@ public static partial class McpView
     /// Clips `s` to about `maxChars` characters: two fifths from the start, the rest from the end
     /// and a marker for the left-out characters between them.
     [CompilationArgumentCounts(new[] { 1, 1 })]
-    public static string ClipText(int maxChars, string s)
+    public static string clip(int maxChars, string s)
     {
         if (s.Length <= maxChars)
             return s;
@@ -87,8 +87,8 @@ public static partial class McpView
         string s = string.Join("\n", kept);
         int head = 4000;
         if (string.IsNullOrEmpty(scriptPath))
-            return ClipText(head, s);
-        return ClipText(head, s.Replace(scriptPath, fileName));
+            return clip(head, s);
+        return clip(head, s.Replace(scriptPath, fileName));
     }
 
     /// The files to inline as MCP image content, at most four.
@@ -183,7 +183,7 @@ public static partial class McpView
             text.Append(n).Append('\n');
 
         if (outcome.ValuePair is not null && !fsi.Contains("val it"))
-            AppendSection(text, "value: " + outcome.ValuePair.Value.Item1, ClipText(4000, outcome.ValuePair.Value.Item2));
+            AppendSection(text, "value: " + outcome.ValuePair.Value.Item1, clip(4000, outcome.ValuePair.Value.Item2));
 
         if (r.commandReport is not null)
         {
@@ -222,14 +222,10 @@ public static partial class McpView
     [CompilationArgumentCounts(new[] { 1, 1, 1, 1 })]
     public static string files(string baseUrl, string id, string title, IEnumerable<FileItem> items)
     {
-        string item = title;
-        string separator = "\n";
-        FSharpList<string> source = fileLines(baseUrl, id, FSharpList<FileItem>.Empty, items);
-
-        return item + separator + string.Join("\n", source);
+        return title + "\n" + string.Join("\n", fileLines(baseUrl, id, FSharpList<FileItem>.Empty, items));
     }
 
-    internal static bool ListContainsFile<T>(FileItem f, T e, FSharpList<FileItem> xs1)
+    internal static bool ListContainsFile(FileItem f, FSharpList<FileItem> xs1)
     {
         while (!xs1.IsEmpty)
         {

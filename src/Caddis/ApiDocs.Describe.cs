@@ -82,7 +82,7 @@ public partial class ApiDocs
         if (named.Length == 0) named = all.Where(new ApiDocsFunctions.MemberNameIgnoreCaseFilter(name).Invoke).ToArray();
         if (named.Length == 0)
         {
-            var similarMembers = similar(name, all.Select(ApiDocsFunctions.MemberNameValueSelector.Instance.Invoke).Distinct()).Select(new ApiDocsFunctions.QualifiedNameSelector(t).Invoke);
+            var similarMembers = similar(name, all.Select(ApiDocsFunctions.MemberNameSelector.Instance.Invoke).Distinct()).Select(new ApiDocsFunctions.QualifiedNameSelector(t).Invoke);
             return $"{displayName(t)} has no member '{name}'." + (similarMembers.Any() ? " Similar members: " + String.Join(", ", similarMembers) : "");
         }
         var lines = new List<string>();
@@ -179,14 +179,14 @@ namespace Caddis
     {
         /// The member lines of a type at a level of detail: 2 signatures with the first sentence of
         /// their summaries, 1 signatures only, 0 names only. Only members whose name contains the filter.
-        internal static FSharpList<string> oq(Caddis.ApiDocs @this, Type t, string filter, FSharpList<Type> bases, int detail)
+        internal static FSharpList<string> memberLines(Caddis.ApiDocs @this, Type t, string filter, FSharpList<Type> bases, int detail)
         {
             var members = t.GetMembers(Caddis.ApiDocs.declaredOnly)
                 .Concat(t.IsInterface ? t.GetInterfaces().SelectMany(MembersSelector.Instance.Invoke) : [])
                 .Where(new ListedVisibleMemberFilter(filter).Invoke).ToArray();
             var sections = new[]
             {
-                ("constructors", (FSharpFunc<MemberInfo, bool>)ConstructorFilter.Instance), ("static members", StaticMethodFilter.Instance),
+                ("constructors", (FSharpFunc<MemberInfo, bool>)ConstructorFilter.Instance), ("static members", StaticMemberFilter.Instance),
                 ("properties", InstancePropertyOrFieldFilter.Instance), ("methods", InstanceMethodFilter.Instance), ("events", InstanceEventFilter.Instance)
             };
             var lines = new List<string>();
@@ -196,7 +196,7 @@ namespace Caddis
                 if (ms.Length == 0) continue;
                 if (detail == 0)
                 {
-                    lines.Add(title + ": " + String.Join(", ", ms.GroupBy(MemberNameLabelSelector.Instance.Invoke).Select(g => g.Count() > 1 ? $"{g.Key} ({g.Count()})" : g.Key)));
+                    lines.Add(title + ": " + String.Join(", ", ms.GroupBy(MemberNameSelector.Instance.Invoke).Select(g => g.Count() > 1 ? $"{g.Key} ({g.Count()})" : g.Key)));
                     continue;
                 }
                 lines.Add(title + ":");
@@ -210,7 +210,7 @@ namespace Caddis
             if (nested.Length > 0) lines.Add("nested types: " + String.Join(", ", nested));
             foreach (var b in bases)
             {
-                var inherited = b.GetMembers(Caddis.ApiDocs.declaredOnly).Where(new ListedNonConstructorFilter(filter).Invoke).Select(MemberNameTextSelector.Instance.Invoke).Distinct().OrderBy(n => n).ToArray();
+                var inherited = b.GetMembers(Caddis.ApiDocs.declaredOnly).Where(new ListedNonConstructorFilter(filter).Invoke).Select(MemberNameSelector.Instance.Invoke).Distinct().OrderBy(n => n).ToArray();
                 if (inherited.Length > 0) lines.Add($"from {Caddis.ApiDocs.fsName(b)}: " + String.Join(", ", inherited));
             }
             if (lines.Count == 0 && !String.IsNullOrWhiteSpace(filter)) lines.Add($"No member name contains '{filter.Trim()}'.");

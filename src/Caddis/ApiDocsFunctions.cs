@@ -893,22 +893,6 @@ namespace Caddis
         }
 
         [Serializable]
-        internal sealed class MemberNameTextSelector : FSharpFunc<MemberInfo, string>
-        {
-          [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-          internal MemberNameTextSelector()
-          {
-          }
-
-          public override string Invoke(MemberInfo m)
-          {
-            return m.Name;
-          }
-
-          internal static readonly ApiDocsFunctions.MemberNameTextSelector Instance = new ApiDocsFunctions.MemberNameTextSelector();
-        }
-
-        [Serializable]
         internal sealed class ConstructorFilter : FSharpFunc<MemberInfo, bool>
         {
           [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -925,10 +909,10 @@ namespace Caddis
         }
 
         [Serializable]
-        internal sealed class StaticMethodFilter : FSharpFunc<MemberInfo, bool>
+        internal sealed class StaticMemberFilter : FSharpFunc<MemberInfo, bool>
         {
           [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-          internal StaticMethodFilter()
+          internal StaticMemberFilter()
           {
           }
 
@@ -939,7 +923,7 @@ namespace Caddis
             return false;
           }
 
-          internal static readonly ApiDocsFunctions.StaticMethodFilter Instance = new ApiDocsFunctions.StaticMethodFilter();
+          internal static readonly ApiDocsFunctions.StaticMemberFilter Instance = new ApiDocsFunctions.StaticMemberFilter();
         }
 
         [Serializable]
@@ -1059,7 +1043,7 @@ namespace Caddis
         {
           public override FSharpList<string> Invoke(int detail)
           {
-            return Operators.op_Append<string>(this.header, ApiDocsFunctions.oq(this.@this, this.SourceType, this.filter, this.bases, detail));
+            return Operators.op_Append<string>(this.header, ApiDocsFunctions.memberLines(this.@this, this.SourceType, this.filter, this.bases, detail));
           }
 
           [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
@@ -1216,22 +1200,6 @@ namespace Caddis
         }
 
         [Serializable]
-        internal sealed class MemberNameValueSelector : FSharpFunc<MemberInfo, string>
-        {
-          [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-          internal MemberNameValueSelector()
-          {
-          }
-
-          public override string Invoke(MemberInfo m)
-          {
-            return m.Name;
-          }
-
-          internal static readonly ApiDocsFunctions.MemberNameValueSelector Instance = new ApiDocsFunctions.MemberNameValueSelector();
-        }
-
-        [Serializable]
         internal sealed class QualifiedNameSelector : FSharpFunc<string, string>
         {
           [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -1344,22 +1312,6 @@ namespace Caddis
           }
 
           public Caddis.ApiDocs Owner;
-        }
-
-        [Serializable]
-        internal sealed class MemberNameLabelSelector : FSharpFunc<MemberInfo, string>
-        {
-          [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-          internal MemberNameLabelSelector()
-          {
-          }
-
-          public override string Invoke(MemberInfo m)
-          {
-            return m.Name;
-          }
-
-          internal static readonly ApiDocsFunctions.MemberNameLabelSelector Instance = new ApiDocsFunctions.MemberNameLabelSelector();
         }
 
         [Serializable]

@@ -443,14 +443,7 @@ namespace Caddis
 
           public override bool Invoke(string y)
           {
-            bool num;
-            if (y != null)
-            {
-              num = y.Length == 0;
-            }
-            else
-              num = false;
-            return !num;
+            return y == null || y.Length != 0;
           }
 
           internal static readonly ApiDocsFunctions.NonEmptyTextFilter Instance = new ApiDocsFunctions.NonEmptyTextFilter();
@@ -1108,12 +1101,11 @@ namespace Caddis
             MemberInfo[] array;
             try
             {
-              Type type = i;
               if (Caddis.ApiDocs.staticInitStage < 4)
               {
                 LanguagePrimitives.IntrinsicFunctions.FailStaticInit();
               }
-              array = type.GetMembers(Caddis.ApiDocs.anyMember);
+              array = i.GetMembers(Caddis.ApiDocs.anyMember);
             }
             catch (Exception)
             {

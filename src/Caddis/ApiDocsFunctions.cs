@@ -82,7 +82,7 @@ namespace Caddis
         internal static string OtherTypesNote(Type[] ts)
         {
           if (ts.Length > 1)
-            return "\nOther types with this name: " + StringModule.Concat(", ", SeqModule.Distinct<string>(SeqModule.Map<Type, string>(ApiDocsFunctions.DisplayNameTypeSelector.Instance, SeqModule.Skip<Type>(1, ts))));
+            return "\nOther types with this name: " + StringModule.Concat(", ", SeqModule.Distinct<string>(SeqModule.Map<Type, string>(ApiDocsFunctions.DisplayNameSelector.Instance, SeqModule.Skip<Type>(1, ts))));
           return "";
         }
 
@@ -1238,22 +1238,6 @@ namespace Caddis
           }
 
           internal static readonly ApiDocsFunctions.DocIdSelector Instance = new ApiDocsFunctions.DocIdSelector();
-        }
-
-        [Serializable]
-        internal sealed class DisplayNameTypeSelector : FSharpFunc<Type, string>
-        {
-          [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-          internal DisplayNameTypeSelector()
-          {
-          }
-
-          public override string Invoke(Type t)
-          {
-            return Caddis.ApiDocs.displayName(t);
-          }
-
-          internal static readonly ApiDocsFunctions.DisplayNameTypeSelector Instance = new ApiDocsFunctions.DisplayNameTypeSelector();
         }
 
         [Serializable]

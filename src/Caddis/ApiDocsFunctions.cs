@@ -82,7 +82,7 @@ namespace Caddis
         internal static string OtherTypesNote(Type[] ts)
         {
           if (ts.Length > 1)
-            return "\nOther types with this name: " + StringModule.Concat(", ", SeqModule.Distinct<string>(SeqModule.Map<Type, string>(ApiDocsFunctions.DisplayNameTypeSelector.Instance, SeqModule.Skip<Type>(1, ts))));
+            return "\nOther types with this name: " + StringModule.Concat(", ", SeqModule.Distinct<string>(SeqModule.Map<Type, string>(ApiDocsFunctions.DisplayNameSelector.Instance, SeqModule.Skip<Type>(1, ts))));
           return "";
         }
 
@@ -443,14 +443,7 @@ namespace Caddis
 
           public override bool Invoke(string y)
           {
-            bool num;
-            if (y != null)
-            {
-              num = y.Length == 0;
-            }
-            else
-              num = false;
-            return !num;
+            return y == null || y.Length != 0;
           }
 
           internal static readonly ApiDocsFunctions.NonEmptyTextFilter Instance = new ApiDocsFunctions.NonEmptyTextFilter();
@@ -893,22 +886,6 @@ namespace Caddis
         }
 
         [Serializable]
-        internal sealed class MemberNameTextSelector : FSharpFunc<MemberInfo, string>
-        {
-          [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-          internal MemberNameTextSelector()
-          {
-          }
-
-          public override string Invoke(MemberInfo m)
-          {
-            return m.Name;
-          }
-
-          internal static readonly ApiDocsFunctions.MemberNameTextSelector Instance = new ApiDocsFunctions.MemberNameTextSelector();
-        }
-
-        [Serializable]
         internal sealed class ConstructorFilter : FSharpFunc<MemberInfo, bool>
         {
           [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -925,10 +902,10 @@ namespace Caddis
         }
 
         [Serializable]
-        internal sealed class StaticMethodFilter : FSharpFunc<MemberInfo, bool>
+        internal sealed class StaticMemberFilter : FSharpFunc<MemberInfo, bool>
         {
           [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-          internal StaticMethodFilter()
+          internal StaticMemberFilter()
           {
           }
 
@@ -939,7 +916,7 @@ namespace Caddis
             return false;
           }
 
-          internal static readonly ApiDocsFunctions.StaticMethodFilter Instance = new ApiDocsFunctions.StaticMethodFilter();
+          internal static readonly ApiDocsFunctions.StaticMemberFilter Instance = new ApiDocsFunctions.StaticMemberFilter();
         }
 
         [Serializable]
@@ -1059,7 +1036,7 @@ namespace Caddis
         {
           public override FSharpList<string> Invoke(int detail)
           {
-            return Operators.op_Append<string>(this.header, ApiDocsFunctions.oq(this.@this, this.SourceType, this.filter, this.bases, detail));
+            return Operators.op_Append<string>(this.header, ApiDocsFunctions.memberLines(this.@this, this.SourceType, this.filter, this.bases, detail));
           }
 
           [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
@@ -1124,12 +1101,11 @@ namespace Caddis
             MemberInfo[] array;
             try
             {
-              Type type = i;
               if (Caddis.ApiDocs.staticInitStage < 4)
               {
                 LanguagePrimitives.IntrinsicFunctions.FailStaticInit();
               }
-              array = type.GetMembers(Caddis.ApiDocs.anyMember);
+              array = i.GetMembers(Caddis.ApiDocs.anyMember);
             }
             catch (Exception)
             {
@@ -1216,22 +1192,6 @@ namespace Caddis
         }
 
         [Serializable]
-        internal sealed class MemberNameValueSelector : FSharpFunc<MemberInfo, string>
-        {
-          [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-          internal MemberNameValueSelector()
-          {
-          }
-
-          public override string Invoke(MemberInfo m)
-          {
-            return m.Name;
-          }
-
-          internal static readonly ApiDocsFunctions.MemberNameValueSelector Instance = new ApiDocsFunctions.MemberNameValueSelector();
-        }
-
-        [Serializable]
         internal sealed class QualifiedNameSelector : FSharpFunc<string, string>
         {
           [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -1278,22 +1238,6 @@ namespace Caddis
           }
 
           internal static readonly ApiDocsFunctions.DocIdSelector Instance = new ApiDocsFunctions.DocIdSelector();
-        }
-
-        [Serializable]
-        internal sealed class DisplayNameTypeSelector : FSharpFunc<Type, string>
-        {
-          [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-          internal DisplayNameTypeSelector()
-          {
-          }
-
-          public override string Invoke(Type t)
-          {
-            return Caddis.ApiDocs.displayName(t);
-          }
-
-          internal static readonly ApiDocsFunctions.DisplayNameTypeSelector Instance = new ApiDocsFunctions.DisplayNameTypeSelector();
         }
 
         [Serializable]
@@ -1344,22 +1288,6 @@ namespace Caddis
           }
 
           public Caddis.ApiDocs Owner;
-        }
-
-        [Serializable]
-        internal sealed class MemberNameLabelSelector : FSharpFunc<MemberInfo, string>
-        {
-          [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-          internal MemberNameLabelSelector()
-          {
-          }
-
-          public override string Invoke(MemberInfo m)
-          {
-            return m.Name;
-          }
-
-          internal static readonly ApiDocsFunctions.MemberNameLabelSelector Instance = new ApiDocsFunctions.MemberNameLabelSelector();
         }
 
         [Serializable]

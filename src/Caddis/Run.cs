@@ -107,14 +107,14 @@ public partial class Run {
         JsonNode value = null;
         if (result.ValuePair != null) {
             Tuple<string, string> pair = result.ValuePair.Value;
-            value = ObjectFromProperties(ListModule.OfArray(new[] {
+            value = obj(ListModule.OfArray(new[] {
                 Field("type", ofString(pair.Item1)),
                 Field("text", ofString(pair.Item2)) }));
         }
         //  Inline the captured text of every stream, and flag when any of it overflowed.
         bool truncated = stdOut.overflowed || stdErr.overflowed || fsiOut.overflowed || commandLine.overflowed;
 
-        return ObjectFromProperties(ListModule.OfArray(new[] {
+        return obj(ListModule.OfArray(new[] {
             Field("id", ofString(id)),
             Field("kind", ofString(RunKindModule.toString(kind))),
             Field("status", ofString(RunStatusModule.toString(result.StatusValue))),
@@ -124,7 +124,7 @@ public partial class Run {
             Field("startedAt", ofString(startedAt.ToString("o"))),
             Field("durationMs", JsonValue.Create((long)Duration.TotalMilliseconds)),
             Field("message", ofOption<string>(RecordHelpers.StringJsonConverter.Instance, result.MessageText)),
-            Field("notes", arr(SeqModule.Map<string, JsonNode>(RecordHelpers.TextJsonConverter.Instance, Notes))),
+            Field("notes", arr(SeqModule.Map<string, JsonNode>(RecordHelpers.StringJsonConverter.Instance, Notes))),
             Field("value", value),
             Field("stdout", ofString(stdOut.View(0L, Int32.MaxValue).Item1)),
             Field("stderr", ofString(stdErr.View(0L, Int32.MaxValue).Item1)),

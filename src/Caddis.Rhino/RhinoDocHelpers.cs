@@ -249,10 +249,10 @@ namespace Caddis.Rhino {
         }
 
         [global::System.Serializable]
-        internal sealed class RhinoObjectAddEventRelay {
+        internal sealed class RhinoObjectEventRelay {
             [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
             public FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>> callback;
-            public RhinoObjectAddEventRelay(FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>> callback) {
+            public RhinoObjectEventRelay(FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>> callback) {
                 this.callback = callback;
             }
             internal void Invoke(object delegateArg0, global::Rhino.DocObjects.RhinoObjectEventArgs delegateArg1) {
@@ -261,13 +261,13 @@ namespace Caddis.Rhino {
         }
 
         [global::System.Serializable]
-        internal sealed class RhinoObjectAddHandlerFactory : FSharpFunc<FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>>, global::System.EventHandler<global::Rhino.DocObjects.RhinoObjectEventArgs>> {
+        internal sealed class RhinoObjectEventHandlerFactory : FSharpFunc<FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>>, global::System.EventHandler<global::Rhino.DocObjects.RhinoObjectEventArgs>> {
             [global::System.Diagnostics.DebuggerNonUserCode]
-            internal RhinoObjectAddHandlerFactory() {}
+            internal RhinoObjectEventHandlerFactory() {}
             public override global::System.EventHandler<global::Rhino.DocObjects.RhinoObjectEventArgs> Invoke(FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>> callback) {
-                return new global::System.EventHandler<global::Rhino.DocObjects.RhinoObjectEventArgs>(new RhinoObjectAddEventRelay(callback).Invoke);
+                return new global::System.EventHandler<global::Rhino.DocObjects.RhinoObjectEventArgs>(new RhinoObjectEventRelay(callback).Invoke);
             }
-            internal static readonly RhinoObjectAddHandlerFactory Instance = new RhinoObjectAddHandlerFactory();
+            internal static readonly RhinoObjectEventHandlerFactory Instance = new RhinoObjectEventHandlerFactory();
         }
 
         [global::System.Serializable]
@@ -301,28 +301,6 @@ namespace Caddis.Rhino {
                 return null;
             }
             internal static readonly RhinoObjectDeleteUnsubscriber Instance = new RhinoObjectDeleteUnsubscriber();
-        }
-
-        [global::System.Serializable]
-        internal sealed class RhinoObjectDeleteEventRelay {
-            [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-            public FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>> callback;
-            public RhinoObjectDeleteEventRelay(FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>> callback) {
-                this.callback = callback;
-            }
-            internal void Invoke(object delegateArg0, global::Rhino.DocObjects.RhinoObjectEventArgs delegateArg1) {
-                FSharpFunc<object, global::Rhino.DocObjects.RhinoObjectEventArgs>.InvokeFast<Unit>(this.callback, delegateArg0, delegateArg1);
-            }
-        }
-
-        [global::System.Serializable]
-        internal sealed class RhinoObjectDeleteHandlerFactory : FSharpFunc<FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>>, global::System.EventHandler<global::Rhino.DocObjects.RhinoObjectEventArgs>> {
-            [global::System.Diagnostics.DebuggerNonUserCode]
-            internal RhinoObjectDeleteHandlerFactory() {}
-            public override global::System.EventHandler<global::Rhino.DocObjects.RhinoObjectEventArgs> Invoke(FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>> callback) {
-                return new global::System.EventHandler<global::Rhino.DocObjects.RhinoObjectEventArgs>(new RhinoObjectDeleteEventRelay(callback).Invoke);
-            }
-            internal static readonly RhinoObjectDeleteHandlerFactory Instance = new RhinoObjectDeleteHandlerFactory();
         }
 
         [global::System.Serializable]
@@ -410,28 +388,6 @@ namespace Caddis.Rhino {
                 return null;
             }
             internal static readonly UndeleteUnsubscriber Instance = new UndeleteUnsubscriber();
-        }
-
-        [global::System.Serializable]
-        internal sealed class UndeleteEventRelay {
-            [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-            public FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>> callback;
-            public UndeleteEventRelay(FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>> callback) {
-                this.callback = callback;
-            }
-            internal void Invoke(object delegateArg0, global::Rhino.DocObjects.RhinoObjectEventArgs delegateArg1) {
-                FSharpFunc<object, global::Rhino.DocObjects.RhinoObjectEventArgs>.InvokeFast<Unit>(this.callback, delegateArg0, delegateArg1);
-            }
-        }
-
-        [global::System.Serializable]
-        internal sealed class UndeleteEventHandlerFactory : FSharpFunc<FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>>, global::System.EventHandler<global::Rhino.DocObjects.RhinoObjectEventArgs>> {
-            [global::System.Diagnostics.DebuggerNonUserCode]
-            internal UndeleteEventHandlerFactory() {}
-            public override global::System.EventHandler<global::Rhino.DocObjects.RhinoObjectEventArgs> Invoke(FSharpFunc<object, FSharpFunc<global::Rhino.DocObjects.RhinoObjectEventArgs, Unit>> callback) {
-                return new global::System.EventHandler<global::Rhino.DocObjects.RhinoObjectEventArgs>(new UndeleteEventRelay(callback).Invoke);
-            }
-            internal static readonly UndeleteEventHandlerFactory Instance = new UndeleteEventHandlerFactory();
         }
 
         [global::System.Serializable]
@@ -649,28 +605,6 @@ namespace Caddis.Rhino {
         }
 
         [global::System.Serializable]
-        internal sealed class ScriptCommandEventRelay {
-            [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-            public FSharpFunc<object, FSharpFunc<global::Rhino.Commands.CommandEventArgs, Unit>> callback;
-            public ScriptCommandEventRelay(FSharpFunc<object, FSharpFunc<global::Rhino.Commands.CommandEventArgs, Unit>> callback) {
-                this.callback = callback;
-            }
-            internal void Invoke(object delegateArg0, global::Rhino.Commands.CommandEventArgs delegateArg1) {
-                FSharpFunc<object, global::Rhino.Commands.CommandEventArgs>.InvokeFast<Unit>(this.callback, delegateArg0, delegateArg1);
-            }
-        }
-
-        [global::System.Serializable]
-        internal sealed class ScriptCommandHandlerFactory : FSharpFunc<FSharpFunc<object, FSharpFunc<global::Rhino.Commands.CommandEventArgs, Unit>>, global::System.EventHandler<global::Rhino.Commands.CommandEventArgs>> {
-            [global::System.Diagnostics.DebuggerNonUserCode]
-            internal ScriptCommandHandlerFactory() {}
-            public override global::System.EventHandler<global::Rhino.Commands.CommandEventArgs> Invoke(FSharpFunc<object, FSharpFunc<global::Rhino.Commands.CommandEventArgs, Unit>> callback) {
-                return new global::System.EventHandler<global::Rhino.Commands.CommandEventArgs>(new ScriptCommandEventRelay(callback).Invoke);
-            }
-            internal static readonly ScriptCommandHandlerFactory Instance = new ScriptCommandHandlerFactory();
-        }
-
-        [global::System.Serializable]
         internal sealed class ScriptCommandStartHandler : FSharpFunc<global::Rhino.Commands.CommandEventArgs, Unit> {
             [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
             public global::Caddis.Rhino.RhinoHost @this;
@@ -684,50 +618,6 @@ namespace Caddis.Rhino {
                 }
                 return null;
             }
-        }
-
-        [global::System.Serializable]
-        internal sealed class ScriptEndCommandSubscriber : FSharpFunc<global::System.EventHandler<global::Rhino.Commands.CommandEventArgs>, Unit> {
-            [global::System.Diagnostics.DebuggerNonUserCode]
-            internal ScriptEndCommandSubscriber() {}
-            public override Unit Invoke(global::System.EventHandler<global::Rhino.Commands.CommandEventArgs> eventDelegate) {
-                global::Rhino.Commands.Command.EndCommand += eventDelegate;
-                return null;
-            }
-            internal static readonly ScriptEndCommandSubscriber Instance = new ScriptEndCommandSubscriber();
-        }
-
-        [global::System.Serializable]
-        internal sealed class ScriptEndCommandUnsubscriber : FSharpFunc<global::System.EventHandler<global::Rhino.Commands.CommandEventArgs>, Unit> {
-            [global::System.Diagnostics.DebuggerNonUserCode]
-            internal ScriptEndCommandUnsubscriber() {}
-            public override Unit Invoke(global::System.EventHandler<global::Rhino.Commands.CommandEventArgs> eventDelegate) {
-                global::Rhino.Commands.Command.EndCommand -= eventDelegate;
-                return null;
-            }
-            internal static readonly ScriptEndCommandUnsubscriber Instance = new ScriptEndCommandUnsubscriber();
-        }
-
-        [global::System.Serializable]
-        internal sealed class ScriptEndCommandEventRelay {
-            [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-            public FSharpFunc<object, FSharpFunc<global::Rhino.Commands.CommandEventArgs, Unit>> callback;
-            public ScriptEndCommandEventRelay(FSharpFunc<object, FSharpFunc<global::Rhino.Commands.CommandEventArgs, Unit>> callback) {
-                this.callback = callback;
-            }
-            internal void Invoke(object delegateArg0, global::Rhino.Commands.CommandEventArgs delegateArg1) {
-                FSharpFunc<object, global::Rhino.Commands.CommandEventArgs>.InvokeFast<Unit>(this.callback, delegateArg0, delegateArg1);
-            }
-        }
-
-        [global::System.Serializable]
-        internal sealed class ScriptEndCommandHandlerFactory : FSharpFunc<FSharpFunc<object, FSharpFunc<global::Rhino.Commands.CommandEventArgs, Unit>>, global::System.EventHandler<global::Rhino.Commands.CommandEventArgs>> {
-            [global::System.Diagnostics.DebuggerNonUserCode]
-            internal ScriptEndCommandHandlerFactory() {}
-            public override global::System.EventHandler<global::Rhino.Commands.CommandEventArgs> Invoke(FSharpFunc<object, FSharpFunc<global::Rhino.Commands.CommandEventArgs, Unit>> callback) {
-                return new global::System.EventHandler<global::Rhino.Commands.CommandEventArgs>(new ScriptEndCommandEventRelay(callback).Invoke);
-            }
-            internal static readonly ScriptEndCommandHandlerFactory Instance = new ScriptEndCommandHandlerFactory();
         }
 
         [global::System.Serializable]

@@ -31,14 +31,14 @@ namespace Caddis.Rhino
             this.stopWatchingScript = RhinoDocHelpers.NoOpAction.Instance;
             subscribe(RhinoDocHelpers.UndoRedoSubscriber.Instance, RhinoDocHelpers.UndoRedoUnsubscriber.Instance, RhinoDocHelpers.UndoRedoHandlerFactory.Instance, new RhinoDocHelpers.UndoRecordTracker { @this = this });
             subscribe(RhinoDocHelpers.EndCommandSubscriber.Instance, RhinoDocHelpers.EndCommandUnsubscriber.Instance, RhinoDocHelpers.CommandEventHandlerFactory.Instance, new RhinoDocHelpers.EndedCommandRecorder { @this = this });
-            subscribe(RhinoDocHelpers.RhinoObjectAddSubscriber.Instance, RhinoDocHelpers.RhinoObjectAddUnsubscriber.Instance, RhinoDocHelpers.RhinoObjectAddHandlerFactory.Instance, new RhinoDocHelpers.ObjectAddedHandler { @this = this });
-            subscribe(RhinoDocHelpers.RhinoObjectDeleteSubscriber.Instance, RhinoDocHelpers.RhinoObjectDeleteUnsubscriber.Instance, RhinoDocHelpers.RhinoObjectDeleteHandlerFactory.Instance, new RhinoDocHelpers.ObjectDeletedHandler { @this = this });
+            subscribe(RhinoDocHelpers.RhinoObjectAddSubscriber.Instance, RhinoDocHelpers.RhinoObjectAddUnsubscriber.Instance, RhinoDocHelpers.RhinoObjectEventHandlerFactory.Instance, new RhinoDocHelpers.ObjectAddedHandler { @this = this });
+            subscribe(RhinoDocHelpers.RhinoObjectDeleteSubscriber.Instance, RhinoDocHelpers.RhinoObjectDeleteUnsubscriber.Instance, RhinoDocHelpers.RhinoObjectEventHandlerFactory.Instance, new RhinoDocHelpers.ObjectDeletedHandler { @this = this });
             subscribe(RhinoDocHelpers.ReplaceSubscriber.Instance, RhinoDocHelpers.ReplaceUnsubscriber.Instance, RhinoDocHelpers.ReplaceEventHandlerFactory.Instance, new RhinoDocHelpers.ReplaceChangedHandler { @this = this });
-            subscribe(RhinoDocHelpers.UndeleteSubscriber.Instance, RhinoDocHelpers.UndeleteUnsubscriber.Instance, RhinoDocHelpers.UndeleteEventHandlerFactory.Instance, new RhinoDocHelpers.ObjectChangedHandler { @this = this });
+            subscribe(RhinoDocHelpers.UndeleteSubscriber.Instance, RhinoDocHelpers.UndeleteUnsubscriber.Instance, RhinoDocHelpers.RhinoObjectEventHandlerFactory.Instance, new RhinoDocHelpers.ObjectChangedHandler { @this = this });
             subscribe(RhinoDocHelpers.ModifyAttributesSubscriber.Instance, RhinoDocHelpers.ModifyAttributesUnsubscriber.Instance, RhinoDocHelpers.ModifyAttributesHandlerFactory.Instance, new RhinoDocHelpers.ModifyAttributesTouchHandler { @this = this });
             subscribe(RhinoDocHelpers.LayerTableSubscriber.Instance, RhinoDocHelpers.LayerTableUnsubscriber.Instance, RhinoDocHelpers.LayerTableHandlerFactory.Instance, new RhinoDocHelpers.LayerTableChangedHandler { @this = this });
-            subscribe(RhinoDocHelpers.BeginCommandSubscriber.Instance, RhinoDocHelpers.BeginCommandUnsubscriber.Instance, RhinoDocHelpers.ScriptCommandHandlerFactory.Instance, new RhinoDocHelpers.ScriptCommandStartHandler { @this = this });
-            subscribe(RhinoDocHelpers.ScriptEndCommandSubscriber.Instance, RhinoDocHelpers.ScriptEndCommandUnsubscriber.Instance, RhinoDocHelpers.ScriptEndCommandHandlerFactory.Instance, new RhinoDocHelpers.ScriptCancelHandler { @this = this });
+            subscribe(RhinoDocHelpers.BeginCommandSubscriber.Instance, RhinoDocHelpers.BeginCommandUnsubscriber.Instance, RhinoDocHelpers.CommandEventHandlerFactory.Instance, new RhinoDocHelpers.ScriptCommandStartHandler { @this = this });
+            subscribe(RhinoDocHelpers.EndCommandSubscriber.Instance, RhinoDocHelpers.EndCommandUnsubscriber.Instance, RhinoDocHelpers.CommandEventHandlerFactory.Instance, new RhinoDocHelpers.ScriptCancelHandler { @this = this });
         }
 
         internal static void subscribe<D, A>(FSharpFunc<D, Unit> add, FSharpFunc<D, Unit> remove, FSharpFunc<FSharpFunc<object, FSharpFunc<A, Unit>>, D> create, FSharpFunc<A, Unit> handler) where D : Delegate

@@ -235,7 +235,10 @@ namespace Caddis.Rhino
                 Guid[] ids = objectIds.Item.Select(Guid.Parse).ToArray();
                 if (RhinoDocHelpers.SelectIdsAndCount(doc, ids) < ids.Length)
                 {
-                    throw new Exception("No objects with the ids " + RhinoDocHelpers.JoinIds(ArrayModule.Filter(new RhinoDocHelpers.ObjectMissingPredicate(doc), ids)) + ".");
+                    Guid[] missing = ArrayModule.Filter(new RhinoDocHelpers.ObjectMissingPredicate(doc), ids);
+                    throw new Exception((missing.Length > 0)
+                        ? "No objects with the ids " + RhinoDocHelpers.JoinIds(missing) + "."
+                        : "These objects can't be selected, e.g. because they are locked or hidden: " + RhinoDocHelpers.JoinIds(ArrayModule.Filter(new RhinoDocHelpers.ObjectUnselectedPredicate(doc), ids)) + ".");
                 }
                 doc.ExportSelected(path);
             }

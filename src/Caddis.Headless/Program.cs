@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.FSharp.Core;
 
@@ -22,6 +23,11 @@ public static class Program {
       e.Cancel = true;
       stopped.Set();
     };
+    // A termination request stops the server as Ctrl+C does: the process exits once Main has stopped it.
+    using var terminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, context => {
+      context.Cancel = true;
+      stopped.Set();
+    });
     AppDomain.CurrentDomain.ProcessExit += (sender, e) => stopped.Set();
     stopped.Wait();
     server.Stop();

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -61,6 +62,28 @@ public class RulesTests {
       server.Stop();
       taken.Stop();
     }
+  }
+
+  [Fact]
+  public void Headless_program_stops_its_server_on_a_termination_request() {
+    if (OperatingSystem.IsWindows())
+      return;
+    var home = NewFolder();
+    var folder = Directory.CreateDirectory(Path.Combine(home, ".config", "Caddis")).FullName;
+    File.WriteAllText(Path.Combine(folder, "settings.json"), "{\"port\": " + Server.FreePort() + "}");
+    string root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
+    var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+    start.ArgumentList.Add(Directory.GetFiles(Path.Combine(root, "src/Caddis.Headless/bin"), "Caddis.Headless.dll", SearchOption.AllDirectories)[0]);
+    start.Environment["HOME"] = home;
+    start.Environment.Remove("XDG_CONFIG_HOME");
+    using var program = Process.Start(start);
+    Assert.StartsWith("Caddis is listening on", program.StandardOutput.ReadLine());
+    var discovery = Path.Combine(folder, "instances", program.Id + ".json");
+    Assert.True(File.Exists(discovery));
+    Process.Start("kill", new[] { "-TERM", program.Id.ToString() }).WaitForExit();
+    Assert.True(program.WaitForExit(10000));
+    Assert.Equal(0, program.ExitCode);
+    Assert.False(File.Exists(discovery));
   }
 
   [Fact]
